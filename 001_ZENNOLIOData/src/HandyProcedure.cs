@@ -9,17 +9,17 @@ namespace ZENNOLIO.Data
 		public static DisplayFormat DisplayFormatter = new DisplayFormat();		// 顯示資訊格式
 
 		// 依查詢結果 (resultDS) 更新 Handy 的物件清單與標籤清單
-		public static void GetTagInfoProcedure(HandyDataset handyDS, string tagID, LanleVan resultDS)
+		public static void GetTagInfoProcedure(HandyDataset handyDS, string tagID, MANICADataset resultDS)
 		{
 			if (handyDS == null || resultDS == null)
 				return;
 
-			LanleVan.OBJECTRow objectRow = null;
+			MANICADataset.OBJECTRow objectRow = null;
 
 			// 如果 resultDS 中有欄位表示有資料，則取出
 			if (resultDS.OBJECT.Rows.Count > 0)
 				// 物件 = 結果資訊.物件
-				objectRow = (LanleVan.OBJECTRow)resultDS.OBJECT[0];
+				objectRow = (MANICADataset.OBJECTRow)resultDS.OBJECT[0];
 
 			// 是否已掃過這個 TagID
 			HandyDataset.TAGLISTRow handyTag = handyDS.TAGLIST.FindByTagID(tagID);	// 找到輸入的TagID
@@ -180,7 +180,7 @@ namespace ZENNOLIO.Data
 				if (!objectRow.IsKey2Null() && objectRow.Key2.Length > 1 &&
 					objectRow.Key2.Substring(1, 1).Equals("1"))
 				{
-					foreach (LanleVan.OBJECTRow carStall in resultDS.OBJECT.Rows)	//去做結果資訊裡的物件
+					foreach (MANICADataset.OBJECTRow carStall in resultDS.OBJECT.Rows)	//去做結果資訊裡的物件
 					{
                         //if 物件代碼尚未在物件清單中
 						if (carStall != objectRow &&
@@ -193,7 +193,7 @@ namespace ZENNOLIO.Data
 					}
 
                     // 將結果中尚未加入的 Tag 建立為停車格 Tag
-					foreach (LanleVan.TAGRow tag in resultDS.TAG.Rows)
+					foreach (MANICADataset.TAGRow tag in resultDS.TAG.Rows)
 					{
 						if (handyDS.TAGLIST.FindByTagID(tag.TagID) == null)
 						{
@@ -239,7 +239,7 @@ namespace ZENNOLIO.Data
 		/// </summary>
 		private static void AddObjectList(
 				HandyDataset.OBJECTLISTDataTable objectList,	//物件清單
-				LanleVan.OBJECTRow objectRow,				//物件列
+				MANICADataset.OBJECTRow objectRow,				//物件列
 				string tagID,									//標籤
 				ObjectStatus status)							//狀態
 		{

@@ -55,7 +55,8 @@ namespace ZENNOLIO.Net
             ClientList.Clear();
             foreach( string client in Command )
             {
-                ClientList.Add(client.Replace(SPACE_CODE, " "));
+                if( client.Length > 0 )
+                    ClientList.Add(client.Replace(SPACE_CODE, " "));
             }
         }
     }

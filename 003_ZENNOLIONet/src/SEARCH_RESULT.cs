@@ -61,7 +61,8 @@ namespace ZENNOLIO.Net
 			string[] sep=new string[]{"|"};
 			foreach( string aData in Command[2].Replace(COLUMN_SEPARATOR , "|").Split(sep , StringSplitOptions.None))
 			{
-				Result.Add(aData.Replace(CRLF_CODE , "\r\n").Replace(SPACE_CODE , " "));
+				if(aData.Length > 0)
+					Result.Add(aData.Replace(CRLF_CODE , "\r\n").Replace(SPACE_CODE , " "));
 			}
 		}
 	}

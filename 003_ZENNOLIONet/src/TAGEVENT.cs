@@ -42,11 +42,11 @@ namespace ZENNOLIO.Net
 			base.Deserialize(message);
 			TagID="";
 			IO="";
-			if( MANICANet.IsInteger(Command[3]) )
+			if( long.TryParse(Command[3], out long ticks) )
 			{
 				TagID = Command[1].Replace( "-" , " ");
 				IO = Command[2];
-				EventTime = new DateTime( long.Parse(Command[3]) );
+				EventTime = new DateTime( ticks );
 			}
 		}
 	}
