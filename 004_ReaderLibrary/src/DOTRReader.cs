@@ -1,24 +1,13 @@
 namespace ReaderLibrary
 {
 	/// <summary>
-	/// Placeholder reader that never connects and does nothing on Start or Stop.
+	/// DOTR reader. The project holds nothing of its device protocol: it is read in the plainest
+	/// serial form, as AT870Handy reads its port (one tag a line, LF, carrier detect held).
 	/// </summary>
-	public class DOTRReader : ReaderBase
+	public class DOTRReader : AT870Handy
 	{
 		public DOTRReader()
 		{
-		}
-		public override void Start(ReaderParameter param)
-		{
-		}
-
-		public override void Stop()
-		{
-		}
-
-		public override bool IsConnected()
-		{
-			return false;
 		}
 	}
 }

@@ -439,7 +439,7 @@ namespace ReaderLibrary
 											// 0x00, 0xC8.
 											_sendData.Add(0x08);
 											_sendData.Add(_antennaList[i]);
-											_sendData.Add(_powList[_param.Power]);
+											_sendData.Add(_powList[(int)_param.Power]);
 											_sendData.Add(0x0b);
 											_sendData.Add(_antennaList[i]);
 											_sendData.Add(0x13);

@@ -229,8 +229,8 @@ namespace ReaderLibrary
 
                 case READER_PRODUCT.SR5000:
                     return new SR5000();
-                case READER_PRODUCT.ZENNOLIO_WIFI:
-                    return new ZennolioWifi();
+                case READER_PRODUCT.MANICA_WIFI:
+                    return new ManicaWifi();
                 case READER_PRODUCT.MR11A7:
                     return new MR11A7();
                 case READER_PRODUCT.V780:

@@ -66,6 +66,20 @@ namespace ReaderLibrary
         }
 
         /// <summary>
+        /// コンストラクタ
+        /// </summary>
+        /// <param name="eventType"></param>
+        /// <param name="tagID"></param>
+        /// <param name="readerNo"></param>
+        public TagEventArgs(EventType eventType,string tagID,int readerNo)
+        {
+            _eventType = eventType;
+            _tagID = tagID;
+            _readerNo = readerNo;
+            _antennaNo = 0;
+        }
+
+        /// <summary>
         ///  コンストラクタ
         /// </summary>
         /// <param name="eventType"></param>
