@@ -7,6 +7,17 @@ using ReaderLibrary;
 namespace Collector
 {
     /// <summary>
+    /// リーダーの接続方法
+    /// </summary>
+    public enum ClientType
+    {
+        NONE,
+        Bluetooth,
+        LAN,
+        WLAN
+    }
+
+    /// <summary>
     /// Base class for one connected reader. Subclasses raise these events so the form handles every
     /// connection type the same way.
     /// </summary>
@@ -147,6 +158,11 @@ namespace Collector
             _param.EnableTrigger = set.IsEnabledTriggerNull() ? false : set.EnabledTrigger;
         }
 
+        void _reader_Connected(object sender, TagEventArgs e)
+        {
+            OnConnect(e);
+        }
+
         void _reader_LostTag(object sender, TagEventArgs e)
         {
             OnLostTag(e);
@@ -212,6 +228,11 @@ namespace Collector
             _param.Power = set.Power;
             _param.RSSIFilter = set.IsRSSINull() ? "" : set.RSSI.ToString();
             _param.EnableTrigger = set.IsEnabledTriggerNull() ? false : set.EnabledTrigger;
+        }
+
+        void _reader_Connected(object sender, TagEventArgs e)
+        {
+            OnConnect(e);
         }
 
         void _reader_LostTag(object sender, TagEventArgs e)

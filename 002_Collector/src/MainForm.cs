@@ -225,6 +225,23 @@ namespace Collector
             }
         }
 
+        /// <summary>
+        /// キーの押下と解放を SendInput で送る
+        /// </summary>
+        /// <param name="key">仮想キー</param>
+        private void SendInputKeyPressAndRelease(Keys key)
+        {
+            Input[] inputs = new Input[2];
+            for (int i = 0; i < inputs.Length; i++)
+            {
+                inputs[i].Type = 1; // INPUT_KEYBOARD
+                inputs[i].ui.Keyboard.VirtualKey = (short)key;
+                inputs[i].ui.Keyboard.ScanCode = (short)NativeMethods.MapVirtualKey((int)key, MAPVK_VK_TO_VSC);
+                inputs[i].ui.Keyboard.Flags = (i == 0) ? 0 : KEYEVENTF_KEYUP;
+            }
+            NativeMethods.SendInput(inputs.Length, inputs, Marshal.SizeOf(typeof(Input)));
+        }
+
         private void button1_Click(object sender, EventArgs e)
         {
             DeviceSettingForm deviceForm = new DeviceSettingForm(-1);

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
 using System.IO;
-using MANICANetComponent;
+using ZENNOLIO.Net;
 using System.Threading;
 using System.Text;
 using System.Security.Cryptography;

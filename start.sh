@@ -1,0 +1,16 @@
+#!/usr/bin/env bash
+# Starts the Collector on this machine: builds it, and when no X display is set, starts an Xvfb display with a
+# window manager and a system tray (the program starts in the tray: right-click its icon, then 設定), then runs it
+# under Mono.
+set -e
+cd "$(dirname "$0")"
+dotnet build 002_Collector/Collector.csproj -nologo -v q
+if [ -z "${DISPLAY:-}" ]; then
+  export DISPLAY=:${COLLECTOR_DISPLAY:-1}
+  Xvfb "$DISPLAY" -screen 0 1280x900x24 >/dev/null 2>&1 &
+  sleep 1
+  openbox >/dev/null 2>&1 &
+  trayer --edge bottom --align right --widthtype pixel --width 120 --height 24 >/dev/null 2>&1 &
+fi
+export MONO_IOMAP=all
+exec mono 002_Collector/bin/Debug/net48/Collector.exe
