@@ -636,6 +636,8 @@ namespace Collector
             TestForm.Running = false;
          
             _testForm.Close();
+            // トレイアイコンを消してから閉じる (残ったアイコンは終了を妨げる)
+            notifyIcon1.Visible = false;
             this.Close();
         }
 
