@@ -13,4 +13,5 @@ if [ -z "${DISPLAY:-}" ]; then
   trayer --edge bottom --align right --widthtype pixel --width 120 --height 24 >/dev/null 2>&1 &
 fi
 export MONO_IOMAP=all
+export ALSA_CONFIG_PATH="$PWD/stubs/alsa/asound.conf"
 exec mono 002_Collector/bin/Debug/net48/Collector.exe

@@ -52,8 +52,8 @@ namespace Tests
 			Assert.Equal(3, older.FindBySettingID(5).Power);
 
 			// New rows take the next setting ID.
-			CollectorDataSet.SettingRow row = loaded.NewSettingRow();
-			Assert.Equal(3, row.SettingID);
+			int last = (int)loaded.Compute("MAX(SettingID)", "");
+			Assert.Equal(last + 1, loaded.NewSettingRow().SettingID);
 		}
 
 		[Fact]
