@@ -174,7 +174,7 @@ namespace ReaderLibrary
 								r.TagStreamFormat = "Custom";
 								// This custom format yields five space-separated fields that the
 								// message handler below parses by position.
-								r.TagStreamCustomFormat = "id:%k a:%a vel:${SPEED} sig:${RSSI}";
+								r.TagStreamCustomFormat = "Tag id:%k a:%a vel:${SPEED} sig:${RSSI}";
 								r.TagStreamMode = "ON";
 								r.ClearTagList();
 								switch (_type)

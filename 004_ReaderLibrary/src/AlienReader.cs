@@ -71,6 +71,8 @@ namespace ReaderLibrary
 				_polling = false;
 				if (_pollingThread != null)
 					_pollingThread.Join();
+				if (_connected)
+					Disconnect();
 				_eventMan.Stop();
 			}
 		}
@@ -106,8 +108,8 @@ namespace ReaderLibrary
 
 								if (_tagList.ContainsKey(epc))
 								{
-									// Timestamps are DateTime ticks (100 ns), so PersistTime is
-									// compared in the same unit.
+									// Timestamps are DateTime ticks (100 ns); PersistTime (ms) is
+									// converted to ticks below.
 									_tagList[epc] = now.Ticks;
 								}
 								else
@@ -125,7 +127,7 @@ namespace ReaderLibrary
 
 						foreach (string epc in _tagList.Keys)
 						{
-							if (now.Ticks - (long)_tagList[epc] > _param.PersistTime)
+							if (now.Ticks - (long)_tagList[epc] > _param.PersistTime * TimeSpan.TicksPerMillisecond)
 							{
 								_eventMan.Raise(new TagEventArgs(TagEventArgs.EventType.LOSTTAG, epc, _param.ReaderNumber, 0));
 

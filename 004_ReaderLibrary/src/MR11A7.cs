@@ -29,6 +29,7 @@ namespace ReaderLibrary
 
             if (_liveCheckThread == null)
             {
+                _eventMan.Start();
                 _liveCheckThread = new Thread(liveCheck);
                 _liveCheckThread.IsBackground = true;
                 _liveThreadStop = false;

@@ -72,8 +72,6 @@ namespace ReaderLibrary
                 // DISCONNECTED after its current 1.5 s sleep.
                 _liveThreadStop = true;
             }
-
-            _eventMan.Stop();
         }
 
         public override bool IsConnected()
@@ -125,6 +123,7 @@ namespace ReaderLibrary
                     if (_liveThreadStop)
                     {
                         _eventMan.Raise(new TagEventArgs(TagEventArgs.EventType.DISCONNECTED, "", _param.ReaderNumber, 0));
+                        _eventMan.Stop();
                         // Parks here until Start clears the flag.
                         while (_liveThreadStop)
                         {

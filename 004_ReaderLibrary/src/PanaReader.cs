@@ -158,13 +158,13 @@ namespace ReaderLibrary
                     _pollingThread.Join();
                 }
 
-                // イベント通知クラスストップ
-                _eventMan.Stop();
-
                 // 切断
                 RWControlWrapper.RW_DisConnect(mConID);
                 // 切断を通知
                 _eventMan.Raise(new TagEventArgs(TagEventArgs.EventType.DISCONNECTED, "", this._param.ReaderNumber,0));
+
+                // イベント通知クラスストップ
+                _eventMan.Stop();
             }
 
             

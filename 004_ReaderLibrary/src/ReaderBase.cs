@@ -29,6 +29,14 @@ namespace ReaderLibrary
         protected ReaderParameter _param = new ReaderParameter();
 
         /// <summary>
+        /// Mono では SerialPort の DataReceived が発生しないため、受信を監視して発生させる
+        /// </summary>
+        protected ReaderBase()
+        {
+            SerialEvents.Watch(this);
+        }
+
+        /// <summary>
         /// Readerのスタート
         /// </summary>
         /// <param name="param"></param>

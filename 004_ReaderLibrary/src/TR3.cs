@@ -131,8 +131,8 @@ namespace ReaderLibrary
                         }
                     }
 
-                    // _readOK is cleared on each new port and never set in this class, so this
-                    // block only runs if it is set elsewhere.
+                    // _readOK is cleared on each new port and set by the power reply, so the read
+                    // start is sent once after it.
                     if (_readOK == true)   // read start
                     {
                         _sendData.Clear();
@@ -219,6 +219,7 @@ namespace ReaderLibrary
                                 if (_receiveData[2] == '0' && _receiveData[3] == 0x00 && _receiveData.Count == 7)  // power ok
                                 {
                                     _connected = true;
+                                    _readOK = true;
                                     OnConnected();  // 한번만 보내야됨
                                 }
                                 // A 15-byte reply with 'd' and length 8 carries an 8-byte tag ID

@@ -31,7 +31,7 @@ namespace nsAlienRFID2
 			get
 			{
 				string host = Environment.GetEnvironmentVariable("ALIEN_NOTIFY_HOST") ?? Dns.GetHostName();
-				return host + ":" + ((IPEndPoint)_listener.LocalEndpoint).Port;
+				return host + ":" + (_listener != null ? ((IPEndPoint)_listener.LocalEndpoint).Port : Port);
 			}
 		}
 
@@ -212,8 +212,15 @@ namespace nsAlienRFID2
 		private string Read()
 		{
 			byte[] buffer = new byte[4096];
-			int n = _client.GetStream().Read(buffer, 0, buffer.Length);
-			return Encoding.ASCII.GetString(buffer, 0, n).TrimEnd('\0');
+			try
+			{
+				int n = _client.GetStream().Read(buffer, 0, buffer.Length);
+				return Encoding.ASCII.GetString(buffer, 0, n).TrimEnd('\0');
+			}
+			catch (System.IO.IOException)
+			{
+				return "";
+			}
 		}
 	}
 }

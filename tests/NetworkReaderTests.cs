@@ -1,0 +1,97 @@
+using ReaderLibrary;
+using Xunit;
+
+namespace Tests
+{
+	/// <summary>Each LAN reader against the device stand-in on loopback, as the Collector starts it.</summary>
+	[Collection("devices")]
+	public class NetworkReaderTests
+	{
+		const string Tag1 = "E2000000000000000000AB01";
+		const string Tag2 = "E2000000000000000000AB02";
+
+		/// <summary>Connected and each tag found; then Stop, or the device closing, raises Disconnected.</summary>
+		static void Run(READER_PRODUCT product, string device, bool deviceCloses, string ipAddress, int streamPort, params string[] expected)
+		{
+			using (Device standIn = new Device(device))
+			using (ReaderRun run = new ReaderRun(product, ipAddress: ipAddress, streamPort: streamPort))
+			{
+				run.ExpectTags(expected);
+				if (deviceCloses)
+					standIn.Dispose();
+				else
+					run.Reader.Stop();
+				run.Next(TagEventArgs.EventType.DISCONNECTED);
+			}
+		}
+
+		[Fact]
+		public void AlienSmartReader()
+		{
+			Run(READER_PRODUCT.SmartReader, "alien --tcp 23 " + Tag1 + " " + Tag2, false, "127.0.0.1", 0, Tag1, Tag2);
+		}
+
+		[Fact]
+		public void Magellan()
+		{
+			Run(READER_PRODUCT.MAGELLAN, "magellan --tcp 8023 ABCD0001 ABCD0002", false, "127.0.0.1", 0, "ABCD0001", "ABCD0002");
+		}
+
+		[Fact]
+		public void SecurityLocker()
+		{
+			Run(READER_PRODUCT.CIDSReader, "cids --tcp 1024 0102030405060708:3 1112131415161718:4", true, "127.0.0.1", 0,
+				"0102030405060708:3", "1112131415161718:4");
+		}
+
+		[Fact]
+		public void ManicaWifi()
+		{
+			Run(READER_PRODUCT.MANICA_WIFI, "line --tcp 7722 " + Tag1 + " " + Tag2, true, "127.0.0.1", 0, Tag1, Tag2);
+		}
+
+		[Fact]
+		public void SickRfu630()
+		{
+			Run(READER_PRODUCT.RFU630, "rfu630 --tcp 2111 --tcp 2112 " + Tag1 + ":1 " + Tag2 + ":3", true, "127.0.0.1", 0, Tag1 + ":1", Tag2 + ":3");
+		}
+
+		[Fact]
+		public void OmronV780()
+		{
+			Run(READER_PRODUCT.V780, "v780 --tcp 502 " + Tag1 + " " + Tag2, false, "127.0.0.1", 0, Tag1, Tag2);
+		}
+
+		[Fact]
+		public void KeyenceSr5000()
+		{
+			Run(READER_PRODUCT.SR5000, "sr5000 --tcp 9004 CODE-0001 CODE-0002", true, "127.0.0.1", 9004, "CODE-0001", "CODE-0002");
+		}
+
+		[Fact]
+		public void AlienGateStream()
+		{
+			System.Environment.SetEnvironmentVariable("ALIEN_NOTIFY_HOST", "127.0.0.1");
+			Run(READER_PRODUCT.ALR9990_GATEA, "alien --tcp 23 " + Tag1 + ":1 " + Tag2 + ":2", false, "127.0.0.1", 7798, Tag1 + ":1", Tag2 + ":2");
+		}
+
+		[Fact]
+		public void AlienNotify()
+		{
+			System.Environment.SetEnvironmentVariable("ALIEN_NOTIFY_HOST", "127.0.0.1");
+			Run(READER_PRODUCT.ALR9900, "alien --tcp 23 " + Tag1 + " " + Tag2, false, "127.0.0.1", 0, Tag1, Tag2);
+		}
+
+		[Fact]
+		public void PanasonicUhf()
+		{
+			Run(READER_PRODUCT.U1600, "line --tcp 3000 " + Tag1 + ",1 " + Tag2 + ",2", false, "127.0.0.1", 0, Tag1 + ":1", Tag2 + ":2");
+		}
+
+		[Fact]
+		public void MasproLan()
+		{
+			Run(READER_PRODUCT.MASPRO_6P, "http --tcp 8780 " + Tag1 + " " + Tag2, false, "127.0.0.1:8780", 0, Tag1, Tag2);
+		}
+	}
+}

@@ -1,0 +1,103 @@
+using System;
+using ReaderLibrary;
+using Xunit;
+
+namespace Tests
+{
+	/// <summary>
+	/// Each COM reader against the device stand-in on a pty linked as COM&lt;n&gt; in the working folder (the test
+	/// command preloads stubs/native/bin/libptyserial.so for the modem lines), as the Collector starts it.
+	/// </summary>
+	[Collection("devices")]
+	public class SerialReaderTests
+	{
+		const string Tag1 = "E2000000000000000000AB01";
+		const string Tag2 = "E2000000000000000000AB02";
+
+		static Device Serial(int com, string arguments)
+		{
+			string[] parts = arguments.Split(new[] { ' ' }, 2);
+			return new Device(parts[0] + " --com COM" + com + " --link-dir " + Environment.CurrentDirectory + " " + parts[1]);
+		}
+
+		/// <summary>Connected, each tag found, then Disconnected on Stop.</summary>
+		static void Run(READER_PRODUCT product, int com, string device, params string[] expected)
+		{
+			using (Serial(com, device))
+			using (ReaderRun run = new ReaderRun(product, comPort: com))
+			{
+				run.ExpectTags(expected);
+				run.Reader.Stop();
+				run.Next(TagEventArgs.EventType.DISCONNECTED);
+			}
+		}
+
+		[Theory]
+		[InlineData(READER_PRODUCT.JT250, 31, "LF")]
+		[InlineData(READER_PRODUCT.JT7720, 32, "LF")]
+		[InlineData(READER_PRODUCT.AT870, 33, "LF")]
+		[InlineData(READER_PRODUCT.DHT126S, 34, "CR")]
+		[InlineData(READER_PRODUCT.DOTR, 35, "LF")]
+		[InlineData(READER_PRODUCT.MASPRO, 36, "LF")]
+		[InlineData(READER_PRODUCT.BHT1281, 37, "LF")]
+		[InlineData(READER_PRODUCT.IB02, 38, "CR")]
+		public void LineReaders(READER_PRODUCT product, int com, string eol)
+		{
+			Run(product, com, "line --eol " + eol + " " + Tag1 + " " + Tag2, Tag1, Tag2);
+		}
+
+		[Fact]
+		public void TranX2()
+		{
+			Run(READER_PRODUCT.AMBReader, 39, "line --eol CRLF AAAAA123456BBBBBBBBBBBBBB AAAAA654321BBBBBBBBBBBBBB", "123456", "654321");
+		}
+
+		[Fact]
+		public void MarsonMr11a7()
+		{
+			Run(READER_PRODUCT.MR11A7, 40, "line --eol CRLF 01,02," + Tag1 + " 01,02," + Tag2, Tag1, Tag2);
+		}
+
+		[Fact]
+		public void AtidReaders()
+		{
+			Run(READER_PRODUCT.Blaster, 41, "atid " + Tag1 + " " + Tag2, Tag1, Tag2);
+		}
+
+		[Fact]
+		public void Asi4300()
+		{
+			Run(READER_PRODUCT.ASI4300, 42, "asi 0102030405060708 1112131415161718", "0102030405060708", "1112131415161718");
+		}
+
+		[Fact]
+		public void TakayaTr3()
+		{
+			Run(READER_PRODUCT.TR3, 43, "tr3 0102030405060708 1112131415161718", "0102030405060708", "1112131415161718");
+		}
+
+		[Fact]
+		public void TakayaUtr()
+		{
+			Run(READER_PRODUCT.UTR_SUN, 44, "takaya " + Tag1 + ":1 " + Tag2 + ":2", Tag1 + ":1", Tag2 + ":2");
+		}
+
+		[Fact]
+		public void Hum1900Usb()
+		{
+			Run(READER_PRODUCT.HUM1900, 45, "hum1900 " + Tag1 + ":1 " + Tag2 + ":2", Tag1 + ":1", Tag2 + ":2");
+		}
+
+		[Fact]
+		public void DensoUr30()
+		{
+			Run(READER_PRODUCT.UR30, 46, "ur30 " + Tag1 + " " + Tag2, Tag1, Tag2);
+		}
+
+		[Fact]
+		public void Baltech()
+		{
+			Run(READER_PRODUCT.BALTECH, 48, "baltech 04A1B2C3 04D4E5F6", "04A1B2C3", "04D4E5F6");
+		}
+	}
+}
