@@ -299,18 +299,29 @@ def tr3(link, tags, args):
 
 
 def takaya(link, tags, args):
-    """TAKAYA UTR: answers the ROM version query as a handheld, then pushes the tags in 6C frames."""
+    """TAKAYA UTR: answers the ROM version query as a handheld, then pushes the tags in 6C frames. A tag given as
+    EPC:ANT:RSSI:DATA is a sensor tag: each later command (a block read) is answered with its DATA in a 6C 0A frame."""
     if not link.frame(timeout=None):
         return
     body = bytes([0x00, 0x30, 0x05, 0x90, 0x30, 0x30, 0x30, 0x30, 0x31])
     link.write(asi_frame(body))
     time.sleep(args.delay)
-    for epc, antenna, rssi in map(tag_fields, tags):
+
+    def report(kind, tag, block=b''):
+        epc, antenna, rssi = tag_fields(tag)
         code = bytes.fromhex(epc)
-        data = bytes([0x09]) + struct.pack('>h', rssi * 10) + b'\x00' + bytes([len(code) + 2]) + bytes([len(code) // 2 << 3, 0]) + code
+        data = bytes([kind]) + struct.pack('>h', rssi * 10) + b'\x00' + bytes([len(code) + 2]) + bytes([len(code) // 2 << 3, 0]) + code
+        if kind == 0x0A:
+            data += bytes([len(block)]) + block
         link.write(asi_frame(bytes([antenna, 0x6C, len(data)]) + data))
+
+    for t in tags:
+        report(0x09, t)
         time.sleep(0.2)
-    link.drain()
+    while link.frame(timeout=None):
+        for t in tags:
+            if len(t.split(':')) > 3:
+                report(0x0A, t, bytes.fromhex(t.split(':')[3]))
 
 
 def hum_frame(body):

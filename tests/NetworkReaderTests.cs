@@ -93,5 +93,17 @@ namespace Tests
 		{
 			Run(READER_PRODUCT.MASPRO_6P, "http --tcp 8780 " + Tag1 + " " + Tag2, false, "127.0.0.1:8780", 0, Tag1, Tag2);
 		}
+	
+		[Fact]
+		public void ImpinjRevolution()
+		{
+			Run(READER_PRODUCT.REVOLUTION, "line --tcp 5084 " + Tag1 + ",1,-50 " + Tag2 + ",2,-60", false, "127.0.0.1", 0, Tag1 + ":1", Tag2 + ":2");
+		}
+
+		[Fact]
+		public void ImpinjXspanDirection()
+		{
+			Run(READER_PRODUCT.XSPAN, "line --tcp 5084 " + Tag1 + ",3 " + Tag2 + ",4", false, "127.0.0.1", 0, Tag1 + ":3", Tag2 + ":4");
+		}
 	}
 }

@@ -50,7 +50,8 @@ namespace Tests
 		{
 			Reader = ReaderBase.GetReaderDefaultSetting(product);
 			// Which event fired tells the kind: some readers raise Connected with the FINDTAG-typed shorthand arguments.
-			Reader.Connected += (s, e) => _events.Add(Tuple.Create(TagEventArgs.EventType.CONNECTED, e));
+			// As ClientWorker does, reading starts once the reader is connected.
+			Reader.Connected += (s, e) => { _events.Add(Tuple.Create(TagEventArgs.EventType.CONNECTED, e)); Reader.PollingStart(); };
 			Reader.Disconnected += (s, e) => _events.Add(Tuple.Create(TagEventArgs.EventType.DISCONNECTED, e));
 			Reader.FindTag += (s, e) => { if (!e.TagID.StartsWith("ERR:")) _events.Add(Tuple.Create(TagEventArgs.EventType.FINDTAG, e)); };
 			ReaderParameter param = new ReaderParameter();

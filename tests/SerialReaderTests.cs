@@ -83,6 +83,24 @@ namespace Tests
 		}
 
 		[Fact]
+		public void TakayaSensorPolling()
+		{
+			// A C2EW temperature tag: its data byte 0x50 is 80 - 45 = 35 degrees.
+			using (Serial(50, "takaya " + Tag1 + ":1:-50:50"))
+			using (ReaderRun run = new ReaderRun(READER_PRODUCT.UTR_SUN, comPort: 50))
+			{
+				System.Collections.Concurrent.BlockingCollection<TagEventArgs> data = new System.Collections.Concurrent.BlockingCollection<TagEventArgs>();
+				run.Reader.SensorData += (s, e) => data.Add(e);
+				run.ExpectTags(Tag1);
+				((TAKAYA)run.Reader).SensorPollingStart(ReaderLibrary.Sensor.SensorTag.GetSensorTag(Tag1, "E201E0000000"), "Temperature");
+				TagEventArgs reading;
+				Assert.True(data.TryTake(out reading, 20000), "no SENSORDATA");
+				Assert.Equal(Tag1, reading.TagID);
+				Assert.Equal("35", reading.SensorData);
+			}
+		}
+
+		[Fact]
 		public void Hum1900Usb()
 		{
 			Run(READER_PRODUCT.HUM1900, 45, "hum1900 " + Tag1 + ":1 " + Tag2 + ":2", Tag1 + ":1", Tag2 + ":2");

@@ -161,6 +161,8 @@ namespace Collector
         void _reader_Connected(object sender, TagEventArgs e)
         {
             OnConnect(e);
+            // 接続したら読み取りを開始する (PollingStart を持たないリーダーでは何もしない)
+            _reader.PollingStart();
         }
 
         void _reader_LostTag(object sender, TagEventArgs e)
@@ -233,6 +235,8 @@ namespace Collector
         void _reader_Connected(object sender, TagEventArgs e)
         {
             OnConnect(e);
+            // 接続したら読み取りを開始する (PollingStart を持たないリーダーでは何もしない)
+            _reader.PollingStart();
         }
 
         void _reader_LostTag(object sender, TagEventArgs e)

@@ -156,7 +156,7 @@ namespace ReaderLibrary
 		private void _com_PinChanged(object sender, SerialPinChangedEventArgs e)
 		{
 
-			if (_com != null)
+			if (_com == null)
 			{
 				return;
 			}

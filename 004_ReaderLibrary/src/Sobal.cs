@@ -95,9 +95,9 @@ namespace ReaderLibrary
                     {
                         for (int i = 0; i < numOfTags; i++)
                         {
-                            // The EPC bytes become upper-case hex, trimmed to EPC_Length bytes.
-                            // For example a length of 12 gives 24 characters.
-                            string tag = BitConverter.ToString(tagIDs[i].EPC).ToUpper().Replace("-", "").Substring(0, tagIDs[i].EPC_Length * 2);
+                            // The EPC bytes become upper-case hex, trimmed to EPC_Length bytes less
+                            // the 2 PC bytes. For example a length of 14 gives 24 characters.
+                            string tag = BitConverter.ToString(tagIDs[i].EPC).ToUpper().Replace("-", "").Substring(0, (tagIDs[i].EPC_Length - 2) * 2);
                             
                             if (_tagList.ContainsKey(tag))
                             {

@@ -96,9 +96,8 @@ namespace ReaderLibrary
 
         public override bool IsConnected()
         {
-            // _com is never opened in this class, so this reports a value unrelated to the DLL
-            // session.
-            return (_com != null && _com.IsOpen && _com.CDHolding);
+            // The DLL session opened by UtsOpen.
+            return _open;
         }
 
         private void liveCheck()

@@ -56,8 +56,13 @@ namespace NurApiDotNet
 				_autoConnect.IsBackground = true;
 				_autoConnect.Start();
 			}
-			if (!on && _device != null)
+			if (!on && IsConnected())
+			{
 				_device.Close();
+				_streaming = false;
+				if (DisconnectedEvent != null)
+					DisconnectedEvent(this, new NurEventArgs());
+			}
 		}
 
 		private void AutoConnect()
@@ -68,7 +73,7 @@ namespace NurApiDotNet
 				{
 					LineDevice device = new LineDevice();
 					device.Line += OnLine;
-					device.Closed += () => { _streaming = false; if (DisconnectedEvent != null) DisconnectedEvent(this, new NurEventArgs()); };
+					device.Closed += () => { _streaming = false; if (_autoConnectOn && DisconnectedEvent != null) DisconnectedEvent(this, new NurEventArgs()); };
 					if (device.Connect("127.0.0.1", LineDevice.Port("NURAPI_PORT", 4333)))
 					{
 						_device = device;
