@@ -271,14 +271,16 @@ def asi_frame(body):
 
 
 def asi(link, tags, args):
-    """ASI4300 / ASI-KEYBOX: STX frames; every command gets a short OK reply, the read command the tags."""
+    """ASI4300 / ASI-KEYBOX: STX frames; every command gets a short OK reply, the first read (78, or the key box's
+    71 .. C8 inventory start) the tags."""
     ids = [bytes(reversed(bytes.fromhex(tag_fields(t)[0][-16:]))) for t in tags]
     sent = False
     while True:
         request = link.frame(timeout=None)
         if not request:
             return
-        if len(request) > 3 and request[2] in (0x78, 0x71) and ids and not sent:
+        reading = request[2:3] == b'\x78' or request[2:3] == b'\x71' and request[5:6] == b'\xC8'
+        if reading and ids and not sent:
             time.sleep(args.delay)
             link.write(asi_frame(b'\x00\x30\x00\x00' + b''.join(ids)))
             sent = True

@@ -117,5 +117,27 @@ namespace Tests
 		{
 			Run(READER_PRODUCT.BALTECH, 48, "baltech 04A1B2C3 04D4E5F6", "04A1B2C3", "04D4E5F6");
 		}
+	
+		[Fact]
+		public void AsiKeybox()
+		{
+			// The key box logs to C:\keybox.log: under MONO_IOMAP that is the folder "C:" in the working folder.
+			System.IO.Directory.CreateDirectory("C:");
+			Run(READER_PRODUCT.ASIKEY, 51, "asi 0102030405060708", "0102030405060708");
+		}
+
+		[Fact]
+		public void Cr310dSensorRecord()
+		{
+			// Human body 1, speed 44, GPS speed 0 and code 1234: a CSV record with the time between.
+			using (Serial(52, "cr310d 0001002C000000001234"))
+			using (ReaderRun run = new ReaderRun(READER_PRODUCT.CR310D, comPort: 52))
+			{
+				run.Next(TagEventArgs.EventType.CONNECTED);
+				string record = run.Next(TagEventArgs.EventType.FINDTAG).TagID;
+				Assert.StartsWith("1234,", record);
+				Assert.EndsWith(",0,0,44,1,0,0,0", record);
+			}
+		}
 	}
 }
