@@ -423,9 +423,54 @@ def cr310d(link, tags, args):
     link.drain()
 
 
+# ---- Bluetooth LE readers (through the WinRT stand-in) ---------------------------------------------------------
+
+def crc16(data):
+    crc = 0
+    for b in data:
+        crc ^= b << 8
+        for _ in range(8):
+            crc = (crc << 1) ^ 0x1021 if crc & 0x8000 else crc << 1
+    return crc & 0xFFFF
+
+
+def ble_session(link, args):
+    """A scan is answered with the advertisement (--name, --address) and closed; True once a device link opens."""
+    request = link.until(b'\n')
+    if request is None or request.strip() == b'SCAN':
+        if request is not None:
+            link.write(('%s,%s\n' % (args.name, args.address)).encode())
+        return False
+    return True
+
+
+def bu01(link, tags, args):
+    """BU01: frames BB type command length payload 7E crc; each inventory (22) is answered with the next tag,
+    anything else with OK."""
+    if not ble_session(link, args):
+        return
+    turn = 0
+    while True:
+        while len(link.buffer) < 5 or len(link.buffer) < 8 + struct.unpack('>H', link.buffer[3:5])[0]:
+            data = link.read(None)
+            if not data:
+                return
+            link.buffer += data
+        size = 8 + struct.unpack('>H', link.buffer[3:5])[0]
+        request, link.buffer = link.buffer[:size], link.buffer[size:]
+        command = request[2]
+        if command == 0x22 and tags:
+            epc = bytes.fromhex(tag_fields(tags[turn % len(tags)])[0])
+            turn += 1
+            body = bytes([0x02, 0x22]) + struct.pack('>H', len(epc) + 6) + b'\xc8\x30' + epc + b'\x00\x00\x00\x00'
+        else:
+            body = bytes([0x01, command, 0x00, 0x01, 0x00])
+        link.write(b'\xbb' + body + b'\x7e' + struct.pack('>H', crc16(body)))
+
+
 PROTOCOLS = {'line': line, 'http': http, 'pcsc': pcsc, 'alien': alien, 'cids': cids, 'magellan': magellan,
              'rfu630': rfu630, 'sr5000': sr5000, 'v780': v780, 'atid': atid, 'asi': asi, 'tr3': tr3, 'takaya': takaya,
-             'hum1900': hum1900, 'baltech': baltech, 'mrfid': mrfid, 'ur30': ur30, 'cr310d': cr310d}
+             'hum1900': hum1900, 'baltech': baltech, 'mrfid': mrfid, 'ur30': ur30, 'cr310d': cr310d, 'bu01': bu01}
 
 
 def serve_tcp(port, handler, tags, args):
@@ -480,6 +525,8 @@ def main():
     parser.add_argument('--delay', type=float, default=1.0, help='seconds before the tags are sent')
     parser.add_argument('--repeat', type=float, default=0, help='line protocol: resend the tags every S seconds')
     parser.add_argument('--reader', default='ACS ACR122U PICC Interface 0', help='pcsc: the reader name')
+    parser.add_argument('--name', default='B0123456789', help='Bluetooth LE: the advertised local name')
+    parser.add_argument('--address', default='0A1B2C3D4E5F', help='Bluetooth LE: the device address (hex)')
     parser.add_argument('--trace', action='store_true', help='print the bytes each way on standard error')
     parser.add_argument('--once', action='store_true', help='exit when the first connection ends')
     args = parser.parse_intermixed_args()

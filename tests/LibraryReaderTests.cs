@@ -63,5 +63,17 @@ namespace Tests
 				run.ExpectTags(Tag1, Tag2);
 			}
 		}
+	
+		[Fact]
+		public void Bu01BluetoothLe()
+		{
+			using (new Device("bu01 --tcp 4334 " + Tag1 + " " + Tag2))
+			using (ReaderRun run = new ReaderRun(READER_PRODUCT.BU01, ipAddress: "0A:1B:2C:3D:4E:5F"))
+			{
+				run.ExpectTags(Tag1, Tag2);
+				run.Reader.Stop();
+				run.SkipTo(TagEventArgs.EventType.DISCONNECTED);
+			}
+		}
 	}
 }

@@ -76,6 +76,15 @@ namespace Tests
 			return e.Item2;
 		}
 
+		/// <summary>The next event of the given type, after the reads of a reader that reports every inventory.</summary>
+		public void SkipTo(TagEventArgs.EventType type)
+		{
+			Tuple<TagEventArgs.EventType, TagEventArgs> e;
+			do
+				Assert.True(_events.TryTake(out e, 20000), "no " + type);
+			while (e.Item1 != type);
+		}
+
 		/// <summary>Connected, then one FindTag per tag (and antenna, where given as EPC:ANT), in any order.</summary>
 		public void ExpectTags(params string[] tags)
 		{
