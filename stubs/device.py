@@ -468,9 +468,26 @@ def bu01(link, tags, args):
         link.write(b'\xbb' + body + b'\x7e' + struct.pack('>H', crc16(body)))
 
 
+def sr7(link, tags, args):
+    """SR7: frames A5 5A length command .. 0D 0A; each tag-data request (E0) is answered with the tags (E1)."""
+    if not ble_session(link, args):
+        return
+    while True:
+        request = link.until(b'\r\n', timeout=None)
+        if request is None:
+            return
+        if len(request) > 4 and request[4] == 0xE0:
+            blocks = b''
+            for epc, antenna, rssi in map(tag_fields, tags):
+                code = bytes([len(bytes.fromhex(epc)) // 2 << 3, 0]) + bytes.fromhex(epc)
+                blocks += bytes([len(code) + 2]) + code + struct.pack('>H', 65536 + rssi * 10)
+            body = bytes([0xE1, 0x00, 0x00, len(tags)]) + blocks
+            link.write(b'\xa5\x5a' + struct.pack('>H', len(body) + 6) + body + b'\x00\r\n')
+
+
 PROTOCOLS = {'line': line, 'http': http, 'pcsc': pcsc, 'alien': alien, 'cids': cids, 'magellan': magellan,
              'rfu630': rfu630, 'sr5000': sr5000, 'v780': v780, 'atid': atid, 'asi': asi, 'tr3': tr3, 'takaya': takaya,
-             'hum1900': hum1900, 'baltech': baltech, 'mrfid': mrfid, 'ur30': ur30, 'cr310d': cr310d, 'bu01': bu01}
+             'hum1900': hum1900, 'baltech': baltech, 'mrfid': mrfid, 'ur30': ur30, 'cr310d': cr310d, 'bu01': bu01, 'sr7': sr7}
 
 
 def serve_tcp(port, handler, tags, args):

@@ -75,5 +75,17 @@ namespace Tests
 				run.SkipTo(TagEventArgs.EventType.DISCONNECTED);
 			}
 		}
+	
+		[Fact]
+		public void Sr7BluetoothLe()
+		{
+			using (new Device("sr7 --tcp 4334 " + Tag1 + " " + Tag2))
+			using (ReaderRun run = new ReaderRun(READER_PRODUCT.SR7, ipAddress: "0A:1B:2C:3D:4E:5F"))
+			{
+				run.ExpectTags(Tag1, Tag2);
+				run.Reader.Stop();
+				run.SkipTo(TagEventArgs.EventType.DISCONNECTED);
+			}
+		}
 	}
 }

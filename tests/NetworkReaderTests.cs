@@ -105,5 +105,11 @@ namespace Tests
 		{
 			Run(READER_PRODUCT.XSPAN, "line --tcp 5084 " + Tag1 + ",3 " + Tag2 + ",4", false, "127.0.0.1", 0, Tag1 + ":3", Tag2 + ":4");
 		}
+	
+		[Fact]
+		public void Alpha312()
+		{
+			Run(READER_PRODUCT.A312, "line --tcp 20058 --repeat 1 " + Tag1 + ",1,-50 " + Tag2 + ",2,-60", false, "127.0.0.1", 0, Tag1 + ":1", Tag2 + ":2");
+		}
 	}
 }

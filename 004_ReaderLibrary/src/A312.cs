@@ -24,6 +24,7 @@ namespace ReaderLibrary
 		bool _connected = false;
 		bool _settingDone = false;
 		bool _inventoryRunning = false;
+		bool _pollingStart = false;
 
 		int _pow;
 
@@ -146,7 +147,9 @@ namespace ReaderLibrary
 
 		public override void PollingStart()
 		{
-			// Inventory is refused until liveCheck has connected and written the antenna settings.
+			// Until liveCheck has connected and written the antenna settings, the start request is
+			// remembered, and liveCheck starts the inventory once the settings are written.
+			_pollingStart = true;
 			if (!_connected || !_settingDone)
 				return;
 
@@ -155,6 +158,7 @@ namespace ReaderLibrary
 
 		public override void PollingStop()
 		{
+			_pollingStart = false;
 			if (!_connected || !_settingDone)
 				return;
 
@@ -243,6 +247,8 @@ namespace ReaderLibrary
 							// Set only when GetAntParam returned data, so a null reply makes the
 							// next pass try again.
 							_settingDone = true;
+							if (_pollingStart)
+								_inventoryRunning = _a312.Inventory();
 						}
 					}
 
