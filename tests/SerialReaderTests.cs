@@ -139,5 +139,11 @@ namespace Tests
 				Assert.EndsWith(",0,0,44,1,0,0,0", record);
 			}
 		}
+	
+		[Fact]
+		public void NecMultiReader()
+		{
+			Run(READER_PRODUCT.MRFID, 47, "mrfid " + Tag1 + " " + Tag2, Tag1, Tag2);
+		}
 	}
 }

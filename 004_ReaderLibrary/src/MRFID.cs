@@ -384,6 +384,7 @@ namespace ReaderLibrary
                                             _sendData.Clear();
                                             _sendData.AddRange(System.Text.Encoding.ASCII.GetBytes("RFI setuiconf data=FFF8FFF8"));
                                             SendData(false);
+                                            _receiveData.Clear();
                                         }
                                         else
                                         {
