@@ -1,7 +1,7 @@
 #!/usr/bin/env bash
 # Starts the Collector on this machine: builds it, and when no X display is set, starts an Xvfb display with a
 # window manager and a system tray (the program starts in the tray: right-click its icon, then 設定), then runs it
-# under Mono.
+# under Mono, from this folder (where a COM<n> link of the device stand-in is found).
 set -e
 cd "$(dirname "$0")"
 dotnet build 002_Collector/Collector.csproj -nologo -v q
@@ -14,4 +14,5 @@ if [ -z "${DISPLAY:-}" ]; then
 fi
 export MONO_IOMAP=all
 export ALSA_CONFIG_PATH="$PWD/stubs/alsa/asound.conf"
+export LD_PRELOAD="$PWD/stubs/native/bin/libptyserial.so"
 exec mono 002_Collector/bin/Debug/net48/Collector.exe

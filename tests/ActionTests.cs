@@ -150,5 +150,22 @@ namespace Tests
 					xterm.Kill();
 			}
 		}
+	
+		[Fact]
+		public void SoundPlaysIntoTheAlsaFile()
+		{
+			// The test command points ALSA at stubs/alsa/asound.conf, whose default device writes to this file.
+			string sound = Environment.GetEnvironmentVariable("COLLECTOR_SOUND_FILE") ?? "/tmp/collector-sound.raw";
+			long before = File.Exists(sound) ? new FileInfo(sound).Length : 0;
+			int id = AddSetting(row => { row.EnabledSound = true; });
+			Read(id, "E2000000000000000000CC06", 1);
+			long after = before;
+			for (int i = 0; i < 50 && after <= before; i++)
+			{
+				Thread.Sleep(100);
+				after = File.Exists(sound) ? new FileInfo(sound).Length : 0;
+			}
+			Assert.True(after > before, "the sound file did not grow");
+		}
 	}
 }
