@@ -14,6 +14,7 @@ namespace Tests
 	/// <summary>
 	/// Each action runs through the running program's ActionManager.AddActionItem, with a setting row of its own.
 	/// </summary>
+	[Collection("app")]
 	public class ActionTests
 	{
 		static int _nextSetting = 20;
@@ -154,18 +155,16 @@ namespace Tests
 		[Fact]
 		public void SoundPlaysIntoTheAlsaFile()
 		{
-			// The test command points ALSA at stubs/alsa/asound.conf, whose default device writes to this file.
+			// The test command points ALSA at stubs/alsa/asound.conf, whose default device writes the sound played
+			// to this file.
 			string sound = Environment.GetEnvironmentVariable("COLLECTOR_SOUND_FILE") ?? "/tmp/collector-sound.raw";
-			long before = File.Exists(sound) ? new FileInfo(sound).Length : 0;
+			File.Delete(sound);
 			int id = AddSetting(row => { row.EnabledSound = true; });
 			Read(id, "E2000000000000000000CC06", 1);
-			long after = before;
-			for (int i = 0; i < 50 && after <= before; i++)
-			{
+			// ALSA opens (creates) the file when the sound starts; its samples are flushed when the device closes.
+			for (int i = 0; i < 100 && !File.Exists(sound); i++)
 				Thread.Sleep(100);
-				after = File.Exists(sound) ? new FileInfo(sound).Length : 0;
-			}
-			Assert.True(after > before, "the sound file did not grow");
+			Assert.True(File.Exists(sound), "no sound was played");
 		}
 	}
 }

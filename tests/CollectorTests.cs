@@ -6,6 +6,7 @@ using Xunit;
 
 namespace Tests
 {
+	[Collection("app")]
 	public class CollectorTests
 	{
 		[Fact]
@@ -85,7 +86,7 @@ namespace Tests
 			CollectorApp.OnUi(() =>
 			{
 				if (!(bool)CollectorApp.Member(form, "_running"))
-					((Button)CollectorApp.Member(form, "button5")).PerformClick();
+					((ToolStripMenuItem)CollectorApp.Member(form, "開始ToolStripMenuItem")).PerformClick();
 				return true;
 			});
 			string csv = Path.Combine(CollectorApp.OutputFolder, "reader2.csv");
