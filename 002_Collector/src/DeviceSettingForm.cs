@@ -269,9 +269,10 @@ namespace Collector
 
         private void buttonCancel_Click(object sender, EventArgs e)
         {
-            // The form is hidden, not closed, so the caller can still read UpdateSetingID. That
-            // field is only set by OK.
-            this.Hide();
+            // The dialog result hides the form, not closes it, so the caller can still read
+            // UpdateSetingID. That field is only set by OK. (Mono re-enables the caller only
+            // when a dialog ends this way, not through Hide.)
+            this.DialogResult = DialogResult.Cancel;
         }
 
         private void buttonOK_Click(object sender, EventArgs e)
@@ -376,7 +377,7 @@ namespace Collector
             // 画面更新のための設定ID取得
             this.UpdateSetingID = this._settingRow.SettingID;
 
-            this.Hide();
+            this.DialogResult = DialogResult.OK;
         }
 
         private void buttonOutputDir_Click(object sender, EventArgs e)
