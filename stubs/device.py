@@ -244,7 +244,8 @@ def v780(link, tags, args):
 # ---- serial readers ---------------------------------------------------------------------------------------------
 
 def atid(link, tags, args):
-    """Atid readers: "~xy..." commands each answered "~Xy..."; the tags come as "~eC" lines."""
+    """Atid readers: "~xy..." commands each answered "~Xy..."; the tags come as "~eC" lines. A tag given as
+    EPC:ANT:RSSI:DATA is a sensor tag: a user-bank read ("~ar") is answered with its DATA (6 words) in a "~eA" line."""
     def pusher():
         time.sleep(args.delay)
         for epc, antenna, rssi in map(tag_fields, tags):
@@ -263,6 +264,14 @@ def atid(link, tags, args):
         elif command.startswith('~ra'):
             reply = '~Ra000050,300'
         link.write(reply.encode() + b'\r\n')
+        if command.startswith('~ar'):
+            for t in tags:
+                if len(t.split(':')) > 3:
+                    epc, antenna, rssi = tag_fields(t)
+                    words = t.split(':')[3].ljust(24, '0')
+                    rssi_le = struct.pack('<h', rssi * 10).hex().upper()
+                    fields = ['00', '00', '3000' + epc, rssi_le, '00'] + [words[i:i + 4] for i in range(0, 24, 4)]
+                    link.write(('~eA' + ','.join(fields) + '\r\n').encode())
 
 
 def asi_frame(body):

@@ -111,5 +111,23 @@ namespace Tests
 		{
 			Run(READER_PRODUCT.A312, "line --tcp 20058 --repeat 1 " + Tag1 + ",1,-50 " + Tag2 + ",2,-60", false, "127.0.0.1", 0, Tag1 + ":1", Tag2 + ":2");
 		}
+	
+		[Fact]
+		public void ImpinjSensorPolling()
+		{
+			// A C2EW temperature tag whose TID word read gives 0x50: 80 - 45 = 35 degrees.
+			using (new Device("line --tcp 5084 --repeat 1 " + Tag1 + ",1,-50,,50"))
+			using (ReaderRun run = new ReaderRun(READER_PRODUCT.REVOLUTION, ipAddress: "127.0.0.1"))
+			{
+				System.Collections.Concurrent.BlockingCollection<TagEventArgs> data = new System.Collections.Concurrent.BlockingCollection<TagEventArgs>();
+				run.Reader.SensorData += (s, e) => data.Add(e);
+				run.ExpectTags(Tag1 + ":1");
+				((Revolution)run.Reader).SensorPollingStart(ReaderLibrary.Sensor.SensorTag.GetSensorTag(Tag1, "E201E0000000"), "Temperature");
+				TagEventArgs reading;
+				Assert.True(data.TryTake(out reading, 20000), "no SENSORDATA");
+				Assert.Equal(Tag1, reading.TagID);
+				Assert.Equal("35", reading.SensorData);
+			}
+		}
 	}
 }

@@ -145,5 +145,24 @@ namespace Tests
 		{
 			Run(READER_PRODUCT.MRFID, 47, "mrfid " + Tag1 + " " + Tag2, Tag1, Tag2);
 		}
+	
+		[Fact]
+		public void AtidSensorPolling()
+		{
+			// A Farsens Zygos tag (product 17 in its EPC): the word after AA00 is little-endian 0x1234 = 4660.
+			const string zygos = "000000000011000000000001";
+			using (Serial(53, "atid " + zygos + ":1:-50:AA0034120000"))
+			using (ReaderRun run = new ReaderRun(READER_PRODUCT.Blaster, comPort: 53))
+			{
+				System.Collections.Concurrent.BlockingCollection<TagEventArgs> data = new System.Collections.Concurrent.BlockingCollection<TagEventArgs>();
+				run.Reader.SensorData += (s, e) => data.Add(e);
+				run.ExpectTags(zygos);
+				((Atid2)run.Reader).SensorPollingStart(ReaderLibrary.Sensor.SensorTag.GetSensorTag(zygos, "E28280012000AAAA"), "Zygos V4");
+				TagEventArgs reading;
+				Assert.True(data.TryTake(out reading, 20000), "no SENSORDATA");
+				Assert.Equal(zygos, reading.TagID);
+				Assert.Equal("4660", reading.SensorData);
+			}
+		}
 	}
 }
