@@ -499,12 +499,16 @@ PROTOCOLS = {'line': line, 'http': http, 'pcsc': pcsc, 'alien': alien, 'cids': c
              'hum1900': hum1900, 'baltech': baltech, 'mrfid': mrfid, 'ur30': ur30, 'cr310d': cr310d, 'bu01': bu01, 'sr7': sr7}
 
 
-def serve_tcp(port, handler, tags, args):
+def listen_tcp(port):
+    """The listening socket, made before the stand-in says it is ready."""
     server = socket.socket()
     server.setsockopt(socket.SOL_SOCKET, socket.SO_REUSEADDR, 1)
     server.bind(('127.0.0.1', port))
     server.listen()
+    return server
 
+
+def serve_tcp(server, port, handler, tags, args):
     def session(conn):
         link = Link(sock=conn)
         link.port = port
@@ -521,7 +525,8 @@ def serve_tcp(port, handler, tags, args):
         threading.Thread(target=session, args=(conn,), daemon=True).start()
 
 
-def serve_com(name, handler, tags, args):
+def open_com(name, args):
+    """The pty and its COM link, made before the stand-in says it is ready."""
     master, slave = os.openpty()
     tty.setraw(master)
     tty.setraw(slave)
@@ -530,7 +535,11 @@ def serve_com(name, handler, tags, args):
         os.unlink(path)
     os.symlink(os.ttyname(slave), path)
     link = Link(fd=master)
-    link.port = name
+    link.port, link.slave = name, slave
+    return link
+
+
+def serve_com(link, handler, tags, args):
     while True:
         try:
             handler(link, tags, args)
@@ -559,9 +568,10 @@ def main():
     global TRACE
     TRACE = args.trace
     handler = PROTOCOLS[args.protocol]
-    threads = [threading.Thread(target=serve_tcp, args=(port, handler, args.tags, args), daemon=True) for port in args.tcp]
+    threads = [threading.Thread(target=serve_tcp, args=(listen_tcp(port), port, handler, args.tags, args), daemon=True)
+               for port in args.tcp]
     if args.com:
-        threads.append(threading.Thread(target=serve_com, args=(args.com, handler, args.tags, args), daemon=True))
+        threads.append(threading.Thread(target=serve_com, args=(open_com(args.com, args), handler, args.tags, args), daemon=True))
     for t in threads:
         t.start()
     print('ready', flush=True)
