@@ -119,12 +119,9 @@ namespace Tests
 			using (new Device("line --tcp 5084 --repeat 1 " + Tag1 + ",1,-50,,50"))
 			using (ReaderRun run = new ReaderRun(READER_PRODUCT.REVOLUTION, ipAddress: "127.0.0.1"))
 			{
-				System.Collections.Concurrent.BlockingCollection<TagEventArgs> data = new System.Collections.Concurrent.BlockingCollection<TagEventArgs>();
-				run.Reader.SensorData += (s, e) => data.Add(e);
 				run.ExpectTags(Tag1 + ":1");
-				((Revolution)run.Reader).SensorPollingStart(ReaderLibrary.Sensor.SensorTag.GetSensorTag(Tag1, "E201E0000000"), "Temperature");
-				TagEventArgs reading;
-				Assert.True(data.TryTake(out reading, 20000), "no SENSORDATA");
+				TagEventArgs reading = run.SensorData(() => ((Revolution)run.Reader).SensorPollingStart(
+					ReaderLibrary.Sensor.SensorTag.GetSensorTag(Tag1, "E201E0000000"), "Temperature"));
 				Assert.Equal(Tag1, reading.TagID);
 				Assert.Equal("35", reading.SensorData);
 			}

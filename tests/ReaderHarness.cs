@@ -76,6 +76,17 @@ namespace Tests
 			return e.Item2;
 		}
 
+		/// <summary>Starts sensor polling and returns the SensorData it raises.</summary>
+		public TagEventArgs SensorData(Action start)
+		{
+			BlockingCollection<TagEventArgs> data = new BlockingCollection<TagEventArgs>();
+			Reader.SensorData += (s, e) => data.Add(e);
+			start();
+			TagEventArgs reading;
+			Assert.True(data.TryTake(out reading, 20000), "no SENSORDATA");
+			return reading;
+		}
+
 		/// <summary>The next event of the given type, after the reads of a reader that reports every inventory.</summary>
 		public void SkipTo(TagEventArgs.EventType type)
 		{

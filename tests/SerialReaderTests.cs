@@ -89,12 +89,9 @@ namespace Tests
 			using (Serial(50, "takaya " + Tag1 + ":1:-50:50"))
 			using (ReaderRun run = new ReaderRun(READER_PRODUCT.UTR_SUN, comPort: 50))
 			{
-				System.Collections.Concurrent.BlockingCollection<TagEventArgs> data = new System.Collections.Concurrent.BlockingCollection<TagEventArgs>();
-				run.Reader.SensorData += (s, e) => data.Add(e);
 				run.ExpectTags(Tag1);
-				((TAKAYA)run.Reader).SensorPollingStart(ReaderLibrary.Sensor.SensorTag.GetSensorTag(Tag1, "E201E0000000"), "Temperature");
-				TagEventArgs reading;
-				Assert.True(data.TryTake(out reading, 20000), "no SENSORDATA");
+				TagEventArgs reading = run.SensorData(() => ((TAKAYA)run.Reader).SensorPollingStart(
+					ReaderLibrary.Sensor.SensorTag.GetSensorTag(Tag1, "E201E0000000"), "Temperature"));
 				Assert.Equal(Tag1, reading.TagID);
 				Assert.Equal("35", reading.SensorData);
 			}
@@ -154,12 +151,9 @@ namespace Tests
 			using (Serial(53, "atid " + zygos + ":1:-50:AA0034120000"))
 			using (ReaderRun run = new ReaderRun(READER_PRODUCT.Blaster, comPort: 53))
 			{
-				System.Collections.Concurrent.BlockingCollection<TagEventArgs> data = new System.Collections.Concurrent.BlockingCollection<TagEventArgs>();
-				run.Reader.SensorData += (s, e) => data.Add(e);
 				run.ExpectTags(zygos);
-				((Atid2)run.Reader).SensorPollingStart(ReaderLibrary.Sensor.SensorTag.GetSensorTag(zygos, "E28280012000AAAA"), "Zygos V4");
-				TagEventArgs reading;
-				Assert.True(data.TryTake(out reading, 20000), "no SENSORDATA");
+				TagEventArgs reading = run.SensorData(() => ((Atid2)run.Reader).SensorPollingStart(
+					ReaderLibrary.Sensor.SensorTag.GetSensorTag(zygos, "E28280012000AAAA"), "Zygos V4"));
 				Assert.Equal(zygos, reading.TagID);
 				Assert.Equal("4660", reading.SensorData);
 			}
