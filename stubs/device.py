@@ -3,7 +3,7 @@
 port (a pseudo-terminal linked as COM<n> in a folder), answers what the driver sends as far as it must, and sends
 the tags given on the command line in that reader's frames. It holds no driver logic.
 
-    device.py PROTOCOL [--tcp PORT]... [--com COMn] [--link-dir DIR] [--eol LF|CR|CRLF] [--delay S] [--repeat S] TAG...
+    device.py PROTOCOL [--tcp PORT]... [--connect PORT [--bind ADDRESS]] [--com COMn] [--link-dir DIR] [--eol LF|CR|CRLF] [--delay S] [--repeat S] TAG...
 
 A TAG is EPC[:ANTENNA[:RSSI]] (plain lines for the line protocol). `device.py --help` lists the protocols.
 """
@@ -508,21 +508,34 @@ def listen_tcp(port):
     return server
 
 
-def serve_tcp(server, port, handler, tags, args):
-    def session(conn):
-        link = Link(sock=conn)
-        link.port = port
-        try:
-            handler(link, tags, args)
-        except (OSError, ValueError):
-            pass
-        conn.close()
-        if args.once:
-            os._exit(0)
+def session(conn, port, handler, tags, args):
+    link = Link(sock=conn)
+    link.port = port
+    try:
+        handler(link, tags, args)
+    except (OSError, ValueError):
+        pass
+    conn.close()
+    if args.once:
+        os._exit(0)
 
+
+def serve_tcp(server, port, handler, tags, args):
     while True:
         conn, _ = server.accept()
-        threading.Thread(target=session, args=(conn,), daemon=True).start()
+        threading.Thread(target=session, args=(conn, port, handler, tags, args), daemon=True).start()
+
+
+def dial_tcp(port, handler, tags, args):
+    """A reader that connects to the PC: dials 127.0.0.1:PORT from its own address (--bind), again after each session."""
+    while True:
+        try:
+            conn = socket.create_connection(('127.0.0.1', port), source_address=(args.bind, 0))
+        except OSError:
+            time.sleep(1)
+            continue
+        session(conn, port, handler, tags, args)
+        time.sleep(1)
 
 
 def open_com(name, args):
@@ -554,6 +567,9 @@ def main():
     parser.add_argument('protocol', choices=sorted(PROTOCOLS))
     parser.add_argument('tags', nargs='*')
     parser.add_argument('--tcp', type=int, action='append', default=[], help='TCP port on 127.0.0.1 (repeatable)')
+    parser.add_argument('--connect', type=int, action='append', default=[],
+                        help='connect to this TCP port on 127.0.0.1 instead (a reader that dials the PC: HUM1900 over LAN)')
+    parser.add_argument('--bind', default='127.0.0.1', help='--connect: the reader\'s own address, e.g. 127.0.0.2')
     parser.add_argument('--com', help='COM port name, e.g. COM7: a pty linked as that name in --link-dir')
     parser.add_argument('--link-dir', default='.', help='folder for the COM link (the program\'s working folder)')
     parser.add_argument('--eol', default='LF', choices=sorted(EOLS), help='line protocol: line end')
@@ -570,6 +586,7 @@ def main():
     handler = PROTOCOLS[args.protocol]
     threads = [threading.Thread(target=serve_tcp, args=(listen_tcp(port), port, handler, args.tags, args), daemon=True)
                for port in args.tcp]
+    threads += [threading.Thread(target=dial_tcp, args=(port, handler, args.tags, args), daemon=True) for port in args.connect]
     if args.com:
         threads.append(threading.Thread(target=serve_com, args=(open_com(args.com, args), handler, args.tags, args), daemon=True))
     for t in threads:

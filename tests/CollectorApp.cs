@@ -42,8 +42,8 @@ namespace Tests
 
 		/// <summary>
 		/// The running main form. Its files, written before the first start: the read-test reader (setting 0),
-		/// a disabled Magellan (1) and a Wi-Fi handheld (2), each writing CSV; Magellan and the handheld are
-		/// trial devices added today.
+		/// a disabled Magellan (1), a Wi-Fi handheld (2) and a HUM1900 over LAN at 127.0.0.2 (3), each writing CSV;
+		/// all but the first are trial devices added today.
 		/// </summary>
 		public static MainForm Start()
 		{
@@ -56,9 +56,10 @@ namespace Tests
 				AddSetting(settings, 0, true);
 				AddSetting(settings, 9, false);
 				AddSetting(settings, 8, true);
+				AddSetting(settings, 47, true, "127.0.0.2");
 				settings.WriteXml(Path.Combine(DataFolder, "settings.xml"));
 				CollectorDataSet.DeviceCodeDataTable codes = new CollectorDataSet.DeviceCodeDataTable();
-				foreach (string name in new[] { "Magellan", "Atid AT-880(WLAN)" })
+				foreach (string name in new[] { "Magellan", "Atid AT-880(WLAN)", "HUM1900(LAN)" })
 					codes.AddDeviceCodeRow((string)Call("GetDeviceCode", name), (string)Call("GetValidationCode", name, 0), "", "");
 				codes.WriteXml(Path.Combine(DataFolder, "devicecode.xml"));
 				Thread ui = new Thread(() => ProgramType.GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null));
@@ -76,10 +77,10 @@ namespace Tests
 			}
 		}
 
-		static void AddSetting(CollectorDataSet.SettingDataTable settings, int deviceID, bool enabled)
+		static void AddSetting(CollectorDataSet.SettingDataTable settings, int deviceID, bool enabled, string ipAddress = "127.0.0.1")
 		{
 			CollectorDataSet.SettingRow row = settings.NewSettingRow();
-			row.DeviceEnabled = enabled; row.DeviceID = deviceID; row.COMPort = 0; row.IPAddress = "127.0.0.1"; row.Power = 10; row.Polling = 500;
+			row.DeviceEnabled = enabled; row.DeviceID = deviceID; row.COMPort = 0; row.IPAddress = ipAddress; row.Power = 10; row.Polling = 500;
 			row.EnabledSound = false; row.EnabledKeyEmulate = false; row.KeyEmulateAddCode = 0;
 			row.EnabledOutputFile = true; row.OutputDirectory = OutputFolder; row.OutputFileName = "reader" + settings.Rows.Count; row.OutputEachDay = false;
 			row.EnabledSQL = false; row.ConnectString = ""; row.SQL = "";

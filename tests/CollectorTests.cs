@@ -79,16 +79,34 @@ namespace Tests
 			Assert.Equal(-1, DeviceCodeForm.FindDevice(""));
 		}
 	
-		[Fact]
-		public void WlanHandheldSendsReadsToTheActions()
+		static void StartCollecting(MainForm form)
 		{
-			MainForm form = CollectorApp.Start();
 			CollectorApp.OnUi(() =>
 			{
 				if (!(bool)CollectorApp.Member(form, "_running"))
 					((ToolStripMenuItem)CollectorApp.Member(form, "開始ToolStripMenuItem")).PerformClick();
 				return true;
 			});
+		}
+
+		/// <summary>The CSV output's lines, once it has the given count (or after 10 s).</summary>
+		static string[] CsvLines(string csv, int count)
+		{
+			string[] lines = null;
+			for (int i = 0; i < 100 && (lines == null || lines.Length < count); i++)
+			{
+				System.Threading.Thread.Sleep(100);
+				if (File.Exists(csv))
+					lines = File.ReadAllLines(csv, System.Text.Encoding.GetEncoding(932));
+			}
+			return lines;
+		}
+
+		[Fact]
+		public void WlanHandheldSendsReadsToTheActions()
+		{
+			MainForm form = CollectorApp.Start();
+			StartCollecting(form);
 			string csv = Path.Combine(CollectorApp.OutputFolder, "reader2.csv");
 			File.Delete(csv);
 
@@ -103,17 +121,32 @@ namespace Tests
 			}
 			handheld.Disconnect();
 
-			string[] lines = null;
-			for (int i = 0; i < 50 && (lines == null || lines.Length < 2); i++)
-			{
-				System.Threading.Thread.Sleep(100);
-				if (File.Exists(csv))
-					lines = File.ReadAllLines(csv, System.Text.Encoding.GetEncoding(932));
-			}
+			string[] lines = CsvLines(csv, 2);
 			Assert.EndsWith(",E2000000000000000000AA01,2,0", lines[0]);
 			Assert.EndsWith(",E2000000000000000000AA02,2,0", lines[1]);
 
 			Assert.Equal(3, new ZENNOLIO.Net.MANICANet(false).Connect("127.0.0.1", "3801", "MANICACollector", "7"));
+		}
+
+		[Fact]
+		public void Hum1900OverLanDialsTheCollector()
+		{
+			MainForm form = CollectorApp.Start();
+			StartCollecting(form);
+			string csv = Path.Combine(CollectorApp.OutputFolder, "reader3.csv");
+			File.Delete(csv);
+			string State() => CollectorApp.OnUi(() => ((ListView)CollectorApp.Member(form, "listViewReaders")).Items[3].SubItems[3].Text);
+
+			using (Device reader = new Device("hum1900 --connect 3801 --bind 127.0.0.2 E2000000000000000000AC01:1 E2000000000000000000AC02:2"))
+			{
+				string[] lines = CsvLines(csv, 2);
+				Assert.Equal("接続", State());
+				Assert.EndsWith(",E2000000000000000000AC01,3,1", lines[0]);
+				Assert.EndsWith(",E2000000000000000000AC02,3,2", lines[1]);
+			}
+			for (int i = 0; i < 50 && State() != "切断"; i++)
+				System.Threading.Thread.Sleep(100);
+			Assert.Equal("切断", State());
 		}
 	}
 }

@@ -517,6 +517,25 @@ namespace Collector
             }
         }
 
+        private bool ConnectReader(Socket worker)
+        {
+            lock (_lock)
+            {
+                foreach (ClientWorker client in _client)
+                {
+                    if (client != null && client.Type == ClientType.LAN && client.IsConnected == false)
+                    {
+                        HUM1900 reader = ((LANClientWorker)client)._reader as HUM1900;
+                        if (reader != null && reader.Connect(worker))
+                        {
+                            return true;
+                        }
+                    }
+                }
+                return false;
+            }
+        }
+
         private void Listen()
         {
             while (listnerAlive)
@@ -537,6 +556,12 @@ namespace Collector
             {
                 ListenEvent.Set();
                 Socket worker = listener.EndAccept(ar);
+
+                // LAN 接続の HUM1900 はリーダー側から接続してくる
+                if (ConnectReader(worker))
+                {
+                    return;
+                }
 
                 Boolean bConnect = false;
 
