@@ -53,7 +53,7 @@ namespace Tests
 		[Fact]
 		public void SickRfu630()
 		{
-			Run(READER_PRODUCT.RFU630, "rfu630 --tcp 2111 --tcp 2112 " + Tag1 + ":1 " + Tag2 + ":3", true, "127.0.0.1", 0, Tag1 + ":1", Tag2 + ":3");
+			Run(READER_PRODUCT.RFU630, "rfu630 --tcp 2111 --tcp 2112 " + Tag1 + ":1 " + Tag2 + ":3", false, "127.0.0.1", 0, Tag1 + ":1", Tag2 + ":3");
 		}
 
 		[Fact]

@@ -282,7 +282,6 @@ namespace ReaderLibrary
                     _socket_subscribe.Close();
                     _socket_subscribe = null;
                 }
-                _connected = false;
             }
         }
 
@@ -398,7 +397,6 @@ namespace ReaderLibrary
                 }
                 else
                 {
-                    asyncStateObject.Socket.Close();
                     Stop();
                 }
             }
@@ -511,7 +509,6 @@ namespace ReaderLibrary
                 }
                 else
                 {
-                    asyncStateObject.Socket.Close();
                     Stop();
                 }
             }
