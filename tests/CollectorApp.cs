@@ -41,9 +41,9 @@ namespace Tests
 		public static readonly string OutputFolder = Path.Combine(Path.GetTempPath(), "collector-tests");
 
 		/// <summary>
-		/// The running main form. Its files, written before the first start: the read-test reader (setting 0),
-		/// a disabled Magellan (1), a Wi-Fi handheld (2) and a HUM1900 over LAN at 127.0.0.2 (3), each writing CSV;
-		/// all but the first are trial devices added today.
+		/// The running main form. Its files, written before the first start: a HUM1900 over LAN at 127.0.0.2
+		/// (setting 0), a disabled Magellan (1), a Wi-Fi handheld (2) and the read-test reader (3), each writing CSV;
+		/// all but the last are trial devices added today.
 		/// </summary>
 		public static MainForm Start()
 		{
@@ -53,10 +53,10 @@ namespace Tests
 					return _form;
 				Directory.CreateDirectory(OutputFolder);
 				CollectorDataSet.SettingDataTable settings = new CollectorDataSet.SettingDataTable();
-				AddSetting(settings, 0, true);
+				AddSetting(settings, 47, true, "127.0.0.2");
 				AddSetting(settings, 9, false);
 				AddSetting(settings, 8, true);
-				AddSetting(settings, 47, true, "127.0.0.2");
+				AddSetting(settings, 0, true);
 				settings.WriteXml(Path.Combine(DataFolder, "settings.xml"));
 				CollectorDataSet.DeviceCodeDataTable codes = new CollectorDataSet.DeviceCodeDataTable();
 				foreach (string name in new[] { "Magellan", "Atid AT-880(WLAN)", "HUM1900(LAN)" })

@@ -22,7 +22,7 @@ namespace Tests
 					items.Add(new[] { item.Text, item.SubItems[2].Text, item.SubItems[3].Text });
 				return items.ToArray();
 			});
-			Assert.Equal(new[] { "0", "読み取りテスト" }, new[] { rows[0][0], rows[0][1] });
+			Assert.Equal(new[] { "3", "読み取りテスト" }, new[] { rows[3][0], rows[3][1] });
 			Assert.Equal(new[] { "1", "Magellan", "無効" }, rows[1]);
 			Assert.Equal(new[] { "2", "Atid AT-880(WLAN)" }, new[] { rows[2][0], rows[2][1] });
 			Assert.Equal(30, CollectorApp.Field<Dictionary<int, int>>("licenseList")[9]);
@@ -67,7 +67,7 @@ namespace Tests
 			Assert.Equal(99, Value((string)CollectorApp.Call("GetValidationCode", name, -30), null));
 			Assert.Equal(99, Value((string)CollectorApp.Call("GetValidationCode", "ASI4300", 0), null));
 			Assert.Equal(99, Value(null, null));
-			Assert.NotEqual(-1, Value((string)CollectorApp.Call("GetValidationCode", name, 0), "0123456789ABCDEF"));
+			Assert.Equal(30, Value((string)CollectorApp.Call("GetValidationCode", name, 0), "0123456789ABCDEF"));
 		}
 
 		[Fact]
@@ -133,16 +133,16 @@ namespace Tests
 		{
 			MainForm form = CollectorApp.Start();
 			StartCollecting(form);
-			string csv = Path.Combine(CollectorApp.OutputFolder, "reader3.csv");
+			string csv = Path.Combine(CollectorApp.OutputFolder, "reader0.csv");
 			File.Delete(csv);
-			string State() => CollectorApp.OnUi(() => ((ListView)CollectorApp.Member(form, "listViewReaders")).Items[3].SubItems[3].Text);
+			string State() => CollectorApp.OnUi(() => ((ListView)CollectorApp.Member(form, "listViewReaders")).Items[0].SubItems[3].Text);
 
 			using (Device reader = new Device("hum1900 --connect 3801 --bind 127.0.0.2 E2000000000000000000AC01:1 E2000000000000000000AC02:2"))
 			{
 				string[] lines = CsvLines(csv, 2);
 				Assert.Equal("接続", State());
-				Assert.EndsWith(",E2000000000000000000AC01,3,1", lines[0]);
-				Assert.EndsWith(",E2000000000000000000AC02,3,2", lines[1]);
+				Assert.EndsWith(",E2000000000000000000AC01,0,1", lines[0]);
+				Assert.EndsWith(",E2000000000000000000AC02,0,2", lines[1]);
 			}
 			for (int i = 0; i < 50 && State() != "切断"; i++)
 				System.Threading.Thread.Sleep(100);

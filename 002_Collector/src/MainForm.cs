@@ -465,7 +465,7 @@ namespace Collector
             {
                 foreach (ListViewItem item in listViewReaders.Items)
                 {
-                    if (int.Parse(item.Text) != 0)
+                    if (Program.settingDT.FindBySettingID(int.Parse(item.Text)).DeviceID != 0)
                     {
                         if (Program.settingDT.FindBySettingID(int.Parse(item.Text)).DeviceEnabled)
                         {

@@ -42,7 +42,8 @@ namespace ZENNOLIO.Net
 			base.Deserialize(message);
 			TagID="";
 			IO="";
-			if( long.TryParse(Command[3], out long ticks) )
+			long ticks;
+			if( long.TryParse(Command[3], out ticks) )
 			{
 				TagID = Command[1].Replace( "-" , " ");
 				IO = Command[2];

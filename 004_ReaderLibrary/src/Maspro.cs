@@ -4,7 +4,7 @@ namespace ReaderLibrary
 	/// Maspro RWLU1002 / RWHU1002 (1W) over COM. The project holds nothing of their device
 	/// protocol: it is read in the plainest serial form, as AT870Handy reads its port (one tag a
 	/// line, LF, carrier detect held), and on connect the power, mapped from 1-10 onto the
-	/// model's range in dBm, is written to the reader as a line.
+	/// model's range in dBm, is written to the reader as its digits alone.
 	/// </summary>
 	public class Maspro : AT870Handy
 	{
