@@ -135,6 +135,11 @@ namespace Tests
 			File.Delete(output);
 			string script = Path.Combine(CollectorApp.OutputFolder, "typed.sh");
 			File.WriteAllText(script, "read line; printf %s \"$line\" > '" + output + "'\n");
+			// A brace with no closing one ends the keys instead of looping for ever.
+			Thread typing = new Thread(() => CollectorApp.Start().KeyEmulate(null, "{E2"));
+			typing.IsBackground = true;
+			typing.Start();
+			Assert.True(typing.Join(5000), "key emulation hangs on an open brace");
 			Process xterm = Process.Start("xterm", "-geometry 60x4+0+0 -e /bin/sh " + script);
 			try
 			{

@@ -55,6 +55,18 @@ namespace Tests
 			// New rows take the next setting ID.
 			int last = (int)loaded.Compute("MAX(SettingID)", "");
 			Assert.Equal(last + 1, loaded.NewSettingRow().SettingID);
+
+			// A section that client.config does not hold yet loads empty and is added on save.
+			string config = Path.Combine(CollectorApp.DataFolder, "client.config");
+			System.Xml.XmlDocument doc = new System.Xml.XmlDocument();
+			doc.Load(config);
+			if (doc["Configuration"]["TestSection"] != null)
+				doc["Configuration"].RemoveChild(doc["Configuration"]["TestSection"]);
+			doc.Save(config);
+			MANICAClientUtil section = new MANICAClientUtil("TestSection");
+			section.SetConfigValue("Key", "Value");
+			section.SaveSetting();
+			Assert.Equal("Value", new MANICAClientUtil("TestSection").GetStrValue("Key", ""));
 		}
 
 		[Fact]

@@ -449,6 +449,7 @@ namespace Collector
                                 // A protocol error still carries a response, so its status code is
                                 // logged instead of the exception message.
                                 result = ((HttpWebResponse)e.Response).StatusCode.ToString();
+                                e.Response.Close();
                             }
                             else
                             {
@@ -499,7 +500,10 @@ namespace Collector
                     }
                     if (!act.Complete)
                     {
-                        _errorActionList.Add(act);
+                        lock (_errorActionList)
+                        {
+                            _errorActionList.Add(act);
+                        }
                     }
                 }
             }
@@ -523,11 +527,15 @@ namespace Collector
                 {
                     // The index wraps to the start once it passes the end, including after a
                     // removal shortens the list.
-                    if (_errorActionList.Count <= _errorItemNext)
+                    ActionItem act;
+                    lock (_errorActionList)
                     {
-                        _errorItemNext = 0;
+                        if (_errorActionList.Count <= _errorItemNext)
+                        {
+                            _errorItemNext = 0;
+                        }
+                        act = _errorActionList[_errorItemNext];
                     }
-                    ActionItem act = _errorActionList[_errorItemNext];
                     if (act != null)
                     {
                         act.ErrorCount++;
@@ -552,7 +560,10 @@ namespace Collector
                         {
                             // The index is not advanced after a removal, because the next item has
                             // moved into this slot.
-                            _errorActionList.RemoveAt(_errorItemNext);
+                            lock (_errorActionList)
+                            {
+                                _errorActionList.RemoveAt(_errorItemNext);
+                            }
                         }
                         else
                         {

@@ -132,9 +132,9 @@ namespace Collector
         {
           XmlDocument doc = new XmlDocument();
           doc.Load(configFilePath);
-          // The file must have a Configuration root holding an element named after this section.
+          // The file must have a Configuration root. A section it does not hold yet loads empty.
           // Each key may appear only once, because Hashtable.Add throws on a repeated key.
-          foreach (XmlNode node in doc["Configuration"][_section])
+          foreach (XmlNode node in doc["Configuration"][_section] ?? doc.CreateElement(_section))
           {
             if (node.Name == "add")
             {
@@ -184,6 +184,8 @@ namespace Collector
       {
         XmlDocument doc = new XmlDocument();
         doc.Load(configFilePath);
+        if (doc["Configuration"][_section] == null)
+          doc["Configuration"].AppendChild(doc.CreateElement(_section));
 
         while (ienum.MoveNext())
         {

@@ -168,6 +168,11 @@ namespace Collector
                     if (emuString[i] == '{')
                     {
                         int j = i + emuString.Substring(i).IndexOf('}');
+                        if (j < i)
+                        {
+                            // 閉じ括弧がなければ残りを読み飛ばす
+                            j = emuString.Length - 1;
+                        }
                         switch (emuString.Substring(i, j - i + 1))
                         {
                             case "{TAB}":

@@ -95,7 +95,7 @@ namespace Collector
 
         /// <summary>
         /// Layout must match the native CE find data field by field. sFileName is an inline
-        /// 256-character Unicode buffer. It is a class so PtrToStructure can return it as an
+        /// MAX_PATH (260) character Unicode buffer. It is a class so PtrToStructure can return it as an
         /// object.
         /// </summary>
         [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
@@ -111,7 +111,7 @@ namespace Collector
             public Int32 nFileSizeHigh = 0;        //should be zero because we are using CE
             public Int32 nFileSizeLow = 0;
             public Int32 dwOID = 0;                //should be zero because we are using CE
-            [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 256)]
+            [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 260)]
             public string sFileName = null;        //the name of the file we want to get
         }
 
@@ -410,10 +410,9 @@ namespace Collector
                 }
                 else
                 {
-                    CeGetSystemPowerStatusEx(out PowerStatusEx, 1);
-                    // Every defined BATTERY_FLAG_* value is nonzero, so 0 is taken to mean the
-                    // status call returned nothing usable.
-                    if (PowerStatusEx.BatteryFlag == 0)
+                    // The call returns 0 when it could not read the status. A BatteryFlag of 0 is a
+                    // valid state (neither high, low nor charging).
+                    if (CeGetSystemPowerStatusEx(out PowerStatusEx, 1) == 0)
                     {
                         CeRapiUninit();
                         nReturn = RAPI.RAPIW_PDA_CANNOT_GET_STATUS;
@@ -623,6 +622,8 @@ namespace Collector
                 }
                 catch
                 {
+                    CeCloseHandle(nOpenedFile);
+                    CeRapiUninit();
                     return RAPIW_FILE_CANNOT_WRITE;
                 }
 
