@@ -32,6 +32,22 @@ namespace Tests
 		}
 
 		[Fact]
+		public void ObjectWithoutOptionalKeysIsListedThenUpdated()
+		{
+			MANICADataset result = new MANICADataset();
+			MANICADataset.OBJECTRow row = result.OBJECT.NewOBJECTRow();
+			row.ObjectCode = 400; row.Type = (int)ObjectType.Material; row.Key1 = "M1";
+			result.OBJECT.AddOBJECTRow(row);
+			HandyDataset handy = new HandyDataset();
+			HandyProcedure.GetTagInfoProcedure(handy, "MATERIALTAG1", result);
+			Assert.Equal("M1 ", handy.OBJECTLIST[0].DisplayInfo);
+			// Scanned again: the listed object is refreshed from the same record.
+			HandyProcedure.GetTagInfoProcedure(handy, "MATERIALTAG1", result);
+			Assert.Equal(1, handy.OBJECTLIST.Count);
+			Assert.Equal(400, handy.TAGLIST.FindByTagID("MATERIALTAG1").ObjectCode);
+		}
+
+		[Fact]
 		public void CarPortPreloadsStallsThenEntryTagBecomesNormal()
 		{
 			HandyDataset handy = new HandyDataset();

@@ -82,6 +82,7 @@ namespace Tests
 			closed.Stop();
 			Assert.Equal(2, new MANICANet(false).Connect("127.0.0.1", port.ToString(), "MANICACollector", "3"));
 			Assert.Equal(1, new MANICANet(false).Connect("127.0.0.1", "x", "MANICACollector", "3"));
+			Assert.Equal(1, new MANICANet(false).Connect("no-such-host.invalid", port.ToString(), "MANICACollector", "3"));
 		}
 
 		[Fact]
@@ -117,6 +118,15 @@ namespace Tests
 			Assert.Equal(9, addBack.INParam.EntryCode);
 			Assert.Equal(new System.Drawing.Point(3, 4), addBack.INParam.LocationPoint);
 			Assert.Equal(new[] { "T 1", "T2" }, addBack.INParam.TagID.ToArray());
+
+			// ADD_CLIENT: names with spaces leave the area codes in their fields.
+			ADD_CLIENT client = new ADD_CLIENT();
+			client.INParam.ClientID = -1; client.INParam.ClientName = "Reader 1"; client.INParam.PCName = "PC 1"; client.INParam.AreaCode1 = 2;
+			ADD_CLIENT clientBack = new ADD_CLIENT();
+			clientBack.Deserialize(client.Serialize());
+			Assert.Equal("Reader 1", clientBack.INParam.ClientName);
+			Assert.Equal("PC 1", clientBack.INParam.PCName);
+			Assert.Equal(2, clientBack.INParam.AreaCode1);
 
 			// GET_ACTION_TAGINFO: the TAGLIST table with a null ObjectType, then the version.
 			GET_ACTION_TAGINFO action = new GET_ACTION_TAGINFO();

@@ -103,8 +103,10 @@ namespace ZENNOLIO.Data
 						row.DisplayInfo =
 							HandyProcedure.DisplayFormatter.Format(
 										(ObjectType)objectRow.Type, tagID,
-										objectRow.Key1, objectRow.Key2, objectRow.Key3,
-										objectRow.Key4, objectRow.Key5);
+										objectRow.Key1, objectRow.IsKey2Null() ? "" : objectRow.Key2,
+										objectRow.IsKey3Null() ? "" : objectRow.Key3,
+										objectRow.IsKey4Null() ? "" : objectRow.Key4,
+										objectRow.IsKey5Null() ? "" : objectRow.Key5);
 						
 						if (!objectRow.IsKey2Null())
 							row.Key2 = objectRow.Key2;
@@ -134,8 +136,10 @@ namespace ZENNOLIO.Data
 						row.DisplayInfo =
 							HandyProcedure.DisplayFormatter.Format(
 										(ObjectType)objectRow.Type, tagID,
-										objectRow.Key1, objectRow.Key2, objectRow.Key3,
-										objectRow.Key4, objectRow.Key5);
+										objectRow.Key1, objectRow.IsKey2Null() ? "" : objectRow.Key2,
+										objectRow.IsKey3Null() ? "" : objectRow.Key3,
+										objectRow.IsKey4Null() ? "" : objectRow.Key4,
+										objectRow.IsKey5Null() ? "" : objectRow.Key5);
 						if (!objectRow.IsKey2Null())
 							row.Key2 = objectRow.Key2;
 
@@ -256,9 +260,10 @@ namespace ZENNOLIO.Data
 			handyObject.DisplayInfo =						// 顯示資訊
 				HandyProcedure.DisplayFormatter.Format(		// 顯示格式
 										(ObjectType)objectRow.Type, tagID,	//物件類型 標籤
-										objectRow.Key1, objectRow.Key2,
-										objectRow.Key3, objectRow.Key4,
-										objectRow.Key5);
+										objectRow.Key1, objectRow.IsKey2Null() ? "" : objectRow.Key2,
+										objectRow.IsKey3Null() ? "" : objectRow.Key3,
+										objectRow.IsKey4Null() ? "" : objectRow.Key4,
+										objectRow.IsKey5Null() ? "" : objectRow.Key5);
 			if (!objectRow.IsKey2Null())
 				handyObject.Key2 = objectRow.Key2;
 

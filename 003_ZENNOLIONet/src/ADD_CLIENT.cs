@@ -77,11 +77,10 @@ namespace ZENNOLIO.Net
 		public override string Serialize()
 		{
 			// Fields: 0 name, 1 write flag, 2 client ID, 3 type, 4 client name, 5 PC name, 6 and 7
-			// area codes. The names are sent unescaped, so they must not contain spaces or every
-			// later field shifts.
+			// area codes. Spaces in the names are sent as SPACE_CODE, so no later field shifts.
 			return this.CommandName+" "+(this.INParam.Write?"1":"0")+" "+
 				this.INParam.ClientID.ToString()+" "+((int)this.INParam.Type).ToString()+" "+
-				this.INParam.ClientName+" "+this.INParam.PCName+" "+
+				this.INParam.ClientName.Replace(" ", SPACE_CODE)+" "+this.INParam.PCName.Replace(" ", SPACE_CODE)+" "+
 				this.INParam.AreaCode1.ToString()+" "+this.INParam.AreaCode2.ToString();
 		}
 
@@ -109,8 +108,8 @@ namespace ZENNOLIO.Net
 			{
 				this.INParam.Type = (ZENNOLIO.Data.ClientType)int.Parse(this.Command[3]);
 			}
-			this.INParam.ClientName = this.Command[4];
-			this.INParam.PCName = this.Command[5];
+			this.INParam.ClientName = this.Command[4].Replace(SPACE_CODE, " ");
+			this.INParam.PCName = this.Command[5].Replace(SPACE_CODE, " ");
 			this.INParam.AreaCode1 = -1;
 			if (MANICANet.IsInteger(this.Command[6]))
 			{

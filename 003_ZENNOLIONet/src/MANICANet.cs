@@ -229,7 +229,12 @@ namespace ZENNOLIO.Net
 			}
 			else
 			{
-				IPAddress[] anIPAddressList = Dns.GetHostAddresses(ip);
+				IPAddress[] anIPAddressList = new IPAddress[0];
+				try
+				{
+					anIPAddressList = Dns.GetHostAddresses(ip);
+				}
+				catch{}
 				if(anIPAddressList.Length != 0)
 				{
 					anIPEndPoint = new IPEndPoint(anIPAddressList[0] , int.Parse(port));
