@@ -29,6 +29,8 @@ namespace Tests
 		public void AlienSmartReader()
 		{
 			Run(READER_PRODUCT.SmartReader, "alien --tcp 23 " + Tag1 + " " + Tag2, false, "127.0.0.1", 0, Tag1, Tag2);
+			// The reader closing its connection ends the wait for a reply.
+			Run(READER_PRODUCT.SmartReader, "alien --tcp 23 " + Tag1, true, "127.0.0.1", 0, Tag1);
 		}
 
 		[Fact]

@@ -44,7 +44,9 @@ namespace Tests
 	public sealed class ReaderRun : IDisposable
 	{
 		public readonly ReaderBase Reader;
+		readonly ReaderParameter param;
 		readonly BlockingCollection<Tuple<TagEventArgs.EventType, TagEventArgs>> _events = new BlockingCollection<Tuple<TagEventArgs.EventType, TagEventArgs>>();
+		readonly BlockingCollection<string> _lost = new BlockingCollection<string>();
 
 		public ReaderRun(READER_PRODUCT product, int comPort = 0, string ipAddress = "", int streamPort = 0)
 		{
@@ -54,7 +56,8 @@ namespace Tests
 			Reader.Connected += (s, e) => { _events.Add(Tuple.Create(TagEventArgs.EventType.CONNECTED, e)); Reader.PollingStart(); };
 			Reader.Disconnected += (s, e) => _events.Add(Tuple.Create(TagEventArgs.EventType.DISCONNECTED, e));
 			Reader.FindTag += (s, e) => { if (!e.TagID.StartsWith("ERR:")) _events.Add(Tuple.Create(TagEventArgs.EventType.FINDTAG, e)); };
-			ReaderParameter param = new ReaderParameter();
+			Reader.LostTag += (s, e) => _lost.Add(e.TagID);
+			param = new ReaderParameter();
 			param.COMPort = comPort;
 			param.IPAddress = ipAddress;
 			param.StreamPort = streamPort;
@@ -72,8 +75,24 @@ namespace Tests
 		{
 			Tuple<TagEventArgs.EventType, TagEventArgs> e;
 			Assert.True(_events.TryTake(out e, seconds * 1000), "no " + type);
-			Assert.Equal(type, e.Item1);
+			Assert.True(type == e.Item1, "expected " + type + ", got " + e.Item1 + " " + e.Item2.TagID);
 			return e.Item2;
+		}
+
+		/// <summary>Stop, Disconnected, then Start again, as the Collector's stop and start of collection do.</summary>
+		public void Restart()
+		{
+			Reader.Stop();
+			SkipTo(TagEventArgs.EventType.DISCONNECTED);
+			Reader.Start(param);
+		}
+
+		/// <summary>The next tag reported lost.</summary>
+		public string Lost(int seconds = 20)
+		{
+			string tag;
+			Assert.True(_lost.TryTake(out tag, seconds * 1000), "no LOSTTAG");
+			return tag;
 		}
 
 		/// <summary>Starts sensor polling and returns the SensorData it raises.</summary>
@@ -88,12 +107,13 @@ namespace Tests
 		}
 
 		/// <summary>The next event of the given type, after the reads of a reader that reports every inventory.</summary>
-		public void SkipTo(TagEventArgs.EventType type)
+		public TagEventArgs SkipTo(TagEventArgs.EventType type)
 		{
 			Tuple<TagEventArgs.EventType, TagEventArgs> e;
 			do
 				Assert.True(_events.TryTake(out e, 20000), "no " + type);
 			while (e.Item1 != type);
+			return e.Item2;
 		}
 
 		/// <summary>Connected, then one FindTag per tag (and antenna, where given as EPC:ANT), in any order.</summary>

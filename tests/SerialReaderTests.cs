@@ -50,6 +50,13 @@ namespace Tests
 		public void TranX2()
 		{
 			Run(READER_PRODUCT.AMBReader, 39, "line --eol CRLF AAAAA123456BBBBBBBBBBBBBB AAAAA654321BBBBBBBBBBBBBB", "123456", "654321");
+			// A tag no longer read is reported lost after the persist time.
+			using (Serial(39, "line --eol CRLF AAAAA123456BBBBBBBBBBBBBB"))
+			using (ReaderRun run = new ReaderRun(READER_PRODUCT.AMBReader, comPort: 39))
+			{
+				run.ExpectTags("123456");
+				Assert.Equal("123456", run.Lost());
+			}
 		}
 
 		[Fact]
@@ -68,6 +75,14 @@ namespace Tests
 		public void Asi4300()
 		{
 			Run(READER_PRODUCT.ASI4300, 42, "asi 0102030405060708 1112131415161718", "0102030405060708", "1112131415161718");
+			// Stopped and started again, it sets the reader up anew.
+			using (Serial(42, "asi 0102030405060708"))
+			using (ReaderRun run = new ReaderRun(READER_PRODUCT.ASI4300, comPort: 42))
+			{
+				run.ExpectTags("0102030405060708");
+				run.Restart();
+				run.Next(TagEventArgs.EventType.CONNECTED);
+			}
 		}
 
 		[Fact]
@@ -126,8 +141,9 @@ namespace Tests
 		[Fact]
 		public void Cr310dSensorRecord()
 		{
-			// Human body 1, speed 44, GPS speed 0 and code 1234: a CSV record with the time between.
-			using (Serial(52, "cr310d 0001002C000000001234"))
+			// A frame too short for its fields is dropped; then human body 1, speed 44, GPS speed 0 and code 1234:
+			// a CSV record with the time between.
+			using (Serial(52, "cr310d 0001 0001002C000000001234"))
 			using (ReaderRun run = new ReaderRun(READER_PRODUCT.CR310D, comPort: 52))
 			{
 				run.Next(TagEventArgs.EventType.CONNECTED);

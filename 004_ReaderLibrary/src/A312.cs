@@ -58,14 +58,17 @@ namespace ReaderLibrary
 		{
 			// Only the first sighting raises FINDTAG; later reads just refresh the timestamp that
 			// liveCheck compares against.
-			if (_tagList.ContainsKey(e.EPC))
+			lock (_tagList)
 			{
-				_tagList[e.EPC] = Environment.TickCount;
-			}
-			else
-			{
-				_tagList.Add(e.EPC, Environment.TickCount);
-				_eventMan.Raise(new TagEventArgs(TagEventArgs.EventType.FINDTAG, e.EPC, _param.ReaderNumber, e.Antenna, 0, e.RSSI));
+				if (_tagList.ContainsKey(e.EPC))
+				{
+					_tagList[e.EPC] = Environment.TickCount;
+				}
+				else
+				{
+					_tagList.Add(e.EPC, Environment.TickCount);
+					_eventMan.Raise(new TagEventArgs(TagEventArgs.EventType.FINDTAG, e.EPC, _param.ReaderNumber, e.Antenna, 0, e.RSSI));
+				}
 			}
 		}
 
@@ -142,7 +145,8 @@ namespace ReaderLibrary
 			_eventMan.Raise(new TagEventArgs(TagEventArgs.EventType.DISCONNECTED, "", _param.ReaderNumber, 0));
 			_eventMan.Stop();
 
-			_tagList.Clear();
+			lock (_tagList)
+				_tagList.Clear();
 		}
 
 		public override void PollingStart()
@@ -177,7 +181,8 @@ namespace ReaderLibrary
 						// be written again on the next pass.
 						if (_a312.ConnectWIthNetwork(_param.IPAddress, 20058))
 						{
-							_tagList.Clear();
+							lock (_tagList)
+								_tagList.Clear();
 							_inventoryRunning = false;
 							_settingDone = false;
 						}
@@ -252,27 +257,30 @@ namespace ReaderLibrary
 						}
 					}
 
-					if (_tagList.Count > 0)
+					lock (_tagList)
 					{
-						var deleteList = new System.Collections.Generic.List<String>();
-
-						foreach (string epc in _tagList.Keys)
+						if (_tagList.Count > 0)
 						{
-							// TickCount subtraction stays correct across its wraparound because
-							// the difference is taken in int arithmetic.
-							if (Environment.TickCount - (int)_tagList[epc] > 3000)
+							var deleteList = new System.Collections.Generic.List<String>();
+
+							foreach (string epc in _tagList.Keys)
 							{
-								_eventMan.Raise(new TagEventArgs(TagEventArgs.EventType.LOSTTAG, epc, _param.ReaderNumber, 0));
+								// TickCount subtraction stays correct across its wraparound because
+								// the difference is taken in int arithmetic.
+								if (Environment.TickCount - (int)_tagList[epc] > 3000)
+								{
+									_eventMan.Raise(new TagEventArgs(TagEventArgs.EventType.LOSTTAG, epc, _param.ReaderNumber, 0));
 
-								deleteList.Add(epc);
+									deleteList.Add(epc);
+								}
 							}
-						}
 
-						// Removal happens after the scan because a Hashtable cannot change while
-						// its keys are enumerated.
-						foreach (string epc in deleteList)
-						{
-							_tagList.Remove(epc);
+							// Removal happens after the scan because a Hashtable cannot change while
+							// its keys are enumerated.
+							foreach (string epc in deleteList)
+							{
+								_tagList.Remove(epc);
+							}
 						}
 					}
 				}

@@ -112,10 +112,12 @@ namespace ReaderLibrary
                         try
                         {
                             _com.Open();
-                            // CONNECTED is raised as soon as Open succeeds, before carrier is
-                            // checked, so a DISCONNECT-style drop may follow on the very next
-                            // line.
-                            _eventMan.Raise(new TagEventArgs(TagEventArgs.EventType.CONNECTED, "", _param.ReaderNumber,0));
+                            // CONNECTED is raised only when the carrier is held; otherwise the port
+                            // is torn down just below and tried again on the next pass.
+                            if (_com.CDHolding)
+                            {
+                                _eventMan.Raise(new TagEventArgs(TagEventArgs.EventType.CONNECTED, "", _param.ReaderNumber,0));
+                            }
                         }
                         catch
                         {
@@ -181,30 +183,35 @@ namespace ReaderLibrary
 
         private void _com_DataReceived(object sender, SerialDataReceivedEventArgs e)
         {
-            if (_com == null || _com.IsOpen==false)
+            // Held while the port is read, so the live-check thread cannot close it in between.
+            lock (_lock)
             {
-                return;
-            }
-            while (_com.BytesToRead > 0)
-            {
-                try
+                if (_com == null || _com.IsOpen==false)
                 {
-                    string read;
-                    // The live-check thread shares this lock, so a read cannot overlap a port
-                    // rebuild.
-                    lock (_lock)
-                    {
-                        read = _com.ReadLine();
-                    }
-                    // Only lines exactly 25 characters long count as tag reports. The ID is
-                    // characters 5 to 10.
-                    if (read.Length == 25)
-                    {
-                        _eventMan.Raise(new TagEventArgs(TagEventArgs.EventType.FINDTAG, read.Substring(5, 6), _param.ReaderNumber,0));
-                    }
+                    return;
                 }
-                catch (Exception)
+                while (_com.BytesToRead > 0)
                 {
+                    try
+                    {
+                        string read;
+                        // The live-check thread shares this lock, so a read cannot overlap a port
+                        // rebuild.
+                        lock (_lock)
+                        {
+                            read = _com.ReadLine();
+                        }
+                        // Only lines exactly 25 characters long count as tag reports. The ID is
+                        // characters 5 to 10; its time is kept until liveCheck reports it lost.
+                        if (read.Length == 25)
+                        {
+                            _eventMan.Raise(new TagEventArgs(TagEventArgs.EventType.FINDTAG, read.Substring(5, 6), _param.ReaderNumber,0));
+                            _tagList[read.Substring(5, 6)] = Environment.TickCount;
+                        }
+                    }
+                    catch (Exception)
+                    {
+                    }
                 }
             }
         }

@@ -26,8 +26,8 @@ namespace ReaderLibrary
         object _lock = new object();
         object _receiveLock = new object();
         Hashtable _tagList = new Hashtable();
-        static List<byte> _sendData = new List<byte>();
-        static List<byte> _receiveData = new List<byte>();
+        List<byte> _sendData = new List<byte>();
+        List<byte> _receiveData = new List<byte>();
 
         public ASI4300()
         {
@@ -88,9 +88,10 @@ namespace ReaderLibrary
                 {
                     if (_com == null)
                     {
-                        // A new port starts with no poll outstanding until the device answers the
-                        // setup command.
+                        // A new port starts unconnected, with no poll outstanding, until the device
+                        // answers the setup command.
                         _readOK = false;
+                        _connected = false;
                         _com = new SerialPort("COM"+_port.ToString());
                         _com.BaudRate = 38400;
                         _com.RtsEnable = true;
@@ -175,9 +176,9 @@ namespace ReaderLibrary
 
         private void _com_PinChanged(object sender, SerialPinChangedEventArgs e)
         {
-            if (e.EventType == SerialPinChange.DsrChanged)
+            if (e.EventType == SerialPinChange.CtsChanged)
             {
-                if (_com.CDHolding)
+                if (_com.CtsHolding)
                 {
                     OnConnected();
                 }
@@ -332,6 +333,9 @@ namespace ReaderLibrary
             }
             catch
             {
+                // A failed write drops the port; liveCheck opens it again and resends the setup,
+                // whose reply restarts polling.
+                _com.Close();
             }
         }
 

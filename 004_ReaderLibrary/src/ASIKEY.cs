@@ -30,8 +30,8 @@ namespace ReaderLibrary
         EventMan _eventMan;
 
         object _lock = new object();
-        static List<byte> _sendData = new List<byte>();
-        static List<byte> _receiveData = new List<byte>();
+        List<byte> _sendData = new List<byte>();
+        List<byte> _receiveData = new List<byte>();
 
         object _logLock = new object();
 
@@ -96,56 +96,68 @@ namespace ReaderLibrary
         }
         /// <summary>
         /// Passing true unlocks a key and arms a 5-second timer that relocks it unless a door-open
-        /// event cancels the timer first. Passing false sets status 2 before sending.
+        /// event cancels the timer first. Passing false sets status 2 before sending. Commands are
+        /// built and sent under _lock, which the timer, the receive handler and callers share.
         /// </summary>
         public void Certify(bool ok)
         {
-            _sendData.Clear();
-            if (ok)
+            lock (_lock)
             {
+                _sendData.Clear();
+                if (ok)
+                {
 
-                _sendData.Add(240);
-                _sendData.Add(10);
-                _sendData.Add(3);
-                _sendData.Add(1);
-                _sendData.Add(0);
-                _sendData.Add(0);
-                _sendData.Add(0);
-                _sendData.Add(0);
-                _sendData.Add(0);
-                _sendData.Add(0);
-                _sendData.Add(0);
-                _sendData.Add(0);
+                    _sendData.Add(240);
+                    _sendData.Add(10);
+                    _sendData.Add(3);
+                    _sendData.Add(1);
+                    _sendData.Add(0);
+                    _sendData.Add(0);
+                    _sendData.Add(0);
+                    _sendData.Add(0);
+                    _sendData.Add(0);
+                    _sendData.Add(0);
+                    _sendData.Add(0);
+                    _sendData.Add(0);
 
-                WriteLog("_openTimer set");
-                _openTimer = new Timer(openTimer, null, 5000, Timeout.Infinite);
+                    WriteLog("_openTimer set");
+                    // A timer still pending from an earlier Certify is replaced, not left to fire.
+                    if (_openTimer != null)
+                    {
+                        _openTimer.Dispose();
+                    }
+                    _openTimer = new Timer(openTimer, null, 5000, Timeout.Infinite);
 
+                }
+                else
+                {
+                    _status = 2;
+                    _sendData.Add(240);
+                    _sendData.Add(10);
+                    _sendData.Add(0);
+                    _sendData.Add(0);
+                    _sendData.Add(0xe8);
+                    _sendData.Add(3);
+                    _sendData.Add(0);
+                    _sendData.Add(0);
+                    _sendData.Add(0);
+                    _sendData.Add(0);
+                    _sendData.Add(0);
+                    _sendData.Add(0);
+                }
+                SendDataKey();
             }
-            else
-            {
-                _status = 2;
-                _sendData.Add(240);
-                _sendData.Add(10);
-                _sendData.Add(0);
-                _sendData.Add(0);
-                _sendData.Add(0xe8);
-                _sendData.Add(3);
-                _sendData.Add(0);
-                _sendData.Add(0);
-                _sendData.Add(0);
-                _sendData.Add(0);
-                _sendData.Add(0);
-                _sendData.Add(0);
-            }
-            SendDataKey();
         }
 
         public void KeyCheck()
         {
-            _sendData.Clear();
-            _sendData.Add(241);
-            _sendData.Add(0);
-            SendDataKey();
+            lock (_lock)
+            {
+                _sendData.Clear();
+                _sendData.Add(241);
+                _sendData.Add(0);
+                SendDataKey();
+            }
         }
         /// <summary>
         /// The timer is nulled here so that a later door-open event or timer callback does nothing.
@@ -153,15 +165,18 @@ namespace ReaderLibrary
         public void openTimer(object o)
         {
             WriteLog("openTimer in");
-            if (_openTimer == null)
+            lock (_lock)
             {
-                return;
+                if (_openTimer == null)
+                {
+                    return;
+                }
+                _openTimer.Change(Timeout.Infinite, Timeout.Infinite);
+                _openTimer.Dispose();
+                _openTimer = null;
+                _status = 2;
+                LockKey();
             }
-            _openTimer.Change(Timeout.Infinite, Timeout.Infinite);
-            _openTimer.Dispose();
-            _openTimer = null;
-            _status = 2;
-            LockKey();
         }
         private void liveCheck()
         {
@@ -341,11 +356,14 @@ namespace ReaderLibrary
                                 break;
                             case 5:
                                 WriteLog("door open");
-                                if (_openTimer != null)
+                                lock (_lock)
                                 {
-                                    _openTimer.Change(Timeout.Infinite, Timeout.Infinite);
-                                    _openTimer.Dispose();
-                                    _openTimer = null;
+                                    if (_openTimer != null)
+                                    {
+                                        _openTimer.Change(Timeout.Infinite, Timeout.Infinite);
+                                        _openTimer.Dispose();
+                                        _openTimer = null;
+                                    }
                                 }
                                 break;
                         }
@@ -379,78 +397,93 @@ namespace ReaderLibrary
 
         void inventryStop()
         {
-            _sendData.Clear();
-            _sendData.Add(0x71);
-            _sendData.Add(8);
-            _sendData.Add(0);
-            _sendData.Add(0);
-            _sendData.Add(0);
-            _sendData.Add(0);
-            _sendData.Add(0);
-            _sendData.Add(0);
-            _sendData.Add(0);
-            _sendData.Add(0);
-            SendData();
+            lock (_lock)
+            {
+                _sendData.Clear();
+                _sendData.Add(0x71);
+                _sendData.Add(8);
+                _sendData.Add(0);
+                _sendData.Add(0);
+                _sendData.Add(0);
+                _sendData.Add(0);
+                _sendData.Add(0);
+                _sendData.Add(0);
+                _sendData.Add(0);
+                _sendData.Add(0);
+                SendData();
+            }
         }
 
         void SetCommunicateMode()
         {
-            _sendData.Clear();
-            _sendData.Add(0x70);
-            _sendData.Add(1);
-            _sendData.Add((byte)_currentCommunicateKind);
-            SendData();
+            lock (_lock)
+            {
+                _sendData.Clear();
+                _sendData.Add(0x70);
+                _sendData.Add(1);
+                _sendData.Add((byte)_currentCommunicateKind);
+                SendData();
+            }
         }
 
         void inventryStart()
         {
-            _sendData.Clear();
-            _sendData.Add(0x71);
-            _sendData.Add(8);
-            _sendData.Add(0);
-            _sendData.Add(0xc8);
-            _sendData.Add(0x06);
-            _sendData.Add(0);
-            _sendData.Add(0xff);
-            _sendData.Add(0xff);
-            _sendData.Add(1);
-            _sendData.Add(0);
-            SendData();
-            // The flag is cleared after sending so the next tag read is reported.
-            _readedTag = false;
+            lock (_lock)
+            {
+                _sendData.Clear();
+                _sendData.Add(0x71);
+                _sendData.Add(8);
+                _sendData.Add(0);
+                _sendData.Add(0xc8);
+                _sendData.Add(0x06);
+                _sendData.Add(0);
+                _sendData.Add(0xff);
+                _sendData.Add(0xff);
+                _sendData.Add(1);
+                _sendData.Add(0);
+                SendData();
+                // The flag is cleared after sending so the next tag read is reported.
+                _readedTag = false;
+            }
         }
 
         void SetCommandMode()
         {
-            _sendData.Clear();
-            _sendData.Add(0x4e);
-            _sendData.Add(7);
-            _sendData.Add(0);
-            _sendData.Add(0);
-            _sendData.Add(0);
-            _sendData.Add(0x80);
-            _sendData.Add(0);
-            _sendData.Add(0);
-            _sendData.Add(0);
-            SendData();
+            lock (_lock)
+            {
+                _sendData.Clear();
+                _sendData.Add(0x4e);
+                _sendData.Add(7);
+                _sendData.Add(0);
+                _sendData.Add(0);
+                _sendData.Add(0);
+                _sendData.Add(0x80);
+                _sendData.Add(0);
+                _sendData.Add(0);
+                _sendData.Add(0);
+                SendData();
+            }
         }
 
         void LockKey()
         {
-            _sendData.Clear();
-            _sendData.Add(240);
-            _sendData.Add(10);
-            _sendData.Add(1);
-            _sendData.Add(0x80);
-            _sendData.Add(0);
-            _sendData.Add(0);
-            _sendData.Add(0);
-            _sendData.Add(0);
-            _sendData.Add(0);
-            _sendData.Add(0);
-            _sendData.Add(0);
-            _sendData.Add(0);
-            SendDataKey();
+            lock (_lock)
+            {
+                _sendData.Clear();
+                _sendData.Add(240);
+                _sendData.Add(10);
+                _sendData.Add(1);
+                _sendData.Add(0x80);
+                _sendData.Add(0);
+                _sendData.Add(0);
+                _sendData.Add(0);
+                _sendData.Add(0);
+                _sendData.Add(0);
+                _sendData.Add(0);
+                _sendData.Add(0);
+                _sendData.Add(0);
+                SendDataKey();
+            }
         }
 
         /// <summary>

@@ -98,12 +98,23 @@ namespace ReaderLibrary
 					if (str.Trim() != "" && str != "Busy")
 					{
 						XmlDocument doc = new XmlDocument();
-						doc.LoadXml(str);
+						try
+						{
+							doc.LoadXml(str);
+						}
+						catch (XmlException e)
+						{
+							// A reply that is not a whole tag list is skipped like a Busy one.
+							WriteLog(e.ToString());
+							doc = new XmlDocument();
+						}
 
-						if (doc.ChildNodes.Item(0).HasChildNodes)
+						if (doc.HasChildNodes && doc.ChildNodes.Item(0).HasChildNodes)
 						{
 							foreach (XmlNode rn in doc.ChildNodes.Item(0).ChildNodes)
 							{
+								if (!rn.HasChildNodes)
+									continue;
 								string epc = rn.ChildNodes.Item(0).InnerText;
 
 								if (_tagList.ContainsKey(epc))
@@ -168,6 +179,8 @@ namespace ReaderLibrary
                 _password = password;
                 _ReaderEP = new IPEndPoint(_ReaderAddress, PORT_NUM);
 				tc = new TcpClient();
+				// A reader that stops answering ends a read after 10 seconds instead of blocking it.
+				tc.ReceiveTimeout = 10000;
 				tc.Connect(_ReaderEP);
 
 				ns = tc.GetStream();
@@ -281,6 +294,9 @@ namespace ReaderLibrary
 				do
 				{
 					intNumberOfBytesRead = ns.Read(ByteGet, 0, ByteGet.Length);
+					// Nothing read means the reader closed the connection.
+					if (intNumberOfBytesRead == 0)
+						throw new System.IO.IOException("connection closed");
 					MessageFromReader.Append(Encoding.ASCII.GetString(ByteGet, 0, intNumberOfBytesRead));
 					flag = true;
 				} while (ns.DataAvailable);

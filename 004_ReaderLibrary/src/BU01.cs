@@ -129,7 +129,8 @@ namespace ReaderLibrary
 			if (_liveCheckThread == null)
 			{
 				_eventMan.Start();
-				_liveCheckThread = new Thread(new ThreadStart(liveCheck));
+				// The thread waits for the whole loop, so Stop's Join waits for it too.
+				_liveCheckThread = new Thread(() => liveCheck().Wait());
 				_liveCheckThread.IsBackground = true;
 				_liveThreadStop = false;
 				_liveCheckThread.Start();
@@ -163,7 +164,7 @@ namespace ReaderLibrary
 			_eventMan.Stop();
 		}
 
-		private async void liveCheck()
+		private async System.Threading.Tasks.Task liveCheck()
 		{
 			byte[] REQEST_INVENTORY = new byte[8];
 			REQEST_INVENTORY[0] = (byte)0xbb;
@@ -225,7 +226,7 @@ namespace ReaderLibrary
 									REQUEST_RFIDPOWER[8] = (byte)(cs / 0x100);
 									REQUEST_RFIDPOWER[9] = (byte)(cs % 0x100);
 									_inventory = true;
-									await _notifyCharacteristic.WriteValueAsync(CryptographicBuffer.CreateFromByteArray(REQUEST_RFIDPOWER), GattWriteOption.WriteWithResponse);
+									await _writeCharacteristic.WriteValueAsync(CryptographicBuffer.CreateFromByteArray(REQUEST_RFIDPOWER), GattWriteOption.WriteWithResponse);
 								}
 							}
 							if (result)
@@ -262,7 +263,7 @@ namespace ReaderLibrary
 					_inventory = true;
 					try
 					{
-						await _notifyCharacteristic.WriteValueAsync(CryptographicBuffer.CreateFromByteArray(REQEST_INVENTORY), GattWriteOption.WriteWithResponse);
+						await _writeCharacteristic.WriteValueAsync(CryptographicBuffer.CreateFromByteArray(REQEST_INVENTORY), GattWriteOption.WriteWithResponse);
 						_lastPollingTime = DateTime.Now;
 					}
 					catch (Exception ie)
@@ -275,7 +276,7 @@ namespace ReaderLibrary
 					_inventory = true;
 					try
 					{
-						await _notifyCharacteristic.WriteValueAsync(CryptographicBuffer.CreateFromByteArray(REQUEST_GETBATTERY), GattWriteOption.WriteWithResponse);
+						await _writeCharacteristic.WriteValueAsync(CryptographicBuffer.CreateFromByteArray(REQUEST_GETBATTERY), GattWriteOption.WriteWithResponse);
 						_battery = false;
 					}
 					catch (Exception ie)

@@ -142,8 +142,8 @@ namespace ReaderLibrary
                     if (_receiveData[_receiveData.Count - 1] == ETX)  // 마지막 글자 수신
                     {
                         // Byte 2 is a length; a frame of length+2 bytes is a heartbeat, length+4
-                        // bytes is a data frame.
-                        if (_receiveData.Count == _receiveData[2] + 2 || _receiveData.Count == _receiveData[2] + 4)  // 전문 수신
+                        // bytes is a data frame. Frames too short for the fields read below are dropped.
+                        if (_receiveData.Count == _receiveData[2] + 2 && _receiveData.Count > 8 || _receiveData.Count == _receiveData[2] + 4 && _receiveData.Count > 12)  // 전문 수신
                         {
                             string stringData;
 

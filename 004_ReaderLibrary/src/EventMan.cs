@@ -150,7 +150,10 @@ namespace ReaderLibrary
 
             public void clearRequest()
             {
-                requestQueue.Clear();
+                lock (lockObject)
+                {
+                    requestQueue.Clear();
+                }
             }
 
             public int QueueCount()

@@ -189,7 +189,8 @@ namespace ReaderLibrary {
 			// takes effect at the next connect.
 			if (_liveCheckThread == null) {
 				_eventMan.Start();
-				_liveCheckThread = new Thread(liveCheck);
+				// The thread waits for the whole loop, so Stop's Join waits for it too.
+				_liveCheckThread = new Thread(() => liveCheck().Wait());
 				_liveCheckThread.IsBackground = true;
 				_liveThreadStop = false;
 				_liveCheckThread.Start();
@@ -231,7 +232,7 @@ namespace ReaderLibrary {
         /// This loop runs on its own thread. While no device is held it tries to connect every 3 s.
         /// While connected it polls every 100 ms and ages out _tagList entries.
         /// </summary>
-        async void liveCheck() {
+        async System.Threading.Tasks.Task liveCheck() {
 			while (!_liveThreadStop) {
 				if (_device == null) {
 					// IPAddress holds the BLE address as colon-separated hex, the same form
@@ -245,92 +246,98 @@ namespace ReaderLibrary {
 						// ok only records whether each lookup reported Success. The failure branch
 						// below releases the device so that the next pass retries.
 						ok &= service.Status == Windows.Devices.Bluetooth.GenericAttributeProfile.GattCommunicationStatus.Success;
-						_service = service.Services[0];
-
-                        Console.Write("Write Characteristic: ");
-                        var characteristic = await service.Services[0].GetCharacteristicsForUuidAsync(Guid.Parse("6e400002-b5a3-f393-e0a9-e50e24dcca9e"));
-						Console.WriteLine(characteristic.Status);
-						ok &= characteristic.Status == Windows.Devices.Bluetooth.GenericAttributeProfile.GattCommunicationStatus.Success;
 						if (ok)
 						{
-							_writeCharacteristic = characteristic.Characteristics[0];
+							_service = service.Services[0];
 
-							Console.Write("Notify Characteristic: ");
-							characteristic = await service.Services[0].GetCharacteristicsForUuidAsync(Guid.Parse("6e400003-b5a3-f393-e0a9-e50e24dcca9e"));
+	                        Console.Write("Write Characteristic: ");
+	                        var characteristic = await service.Services[0].GetCharacteristicsForUuidAsync(Guid.Parse("6e400002-b5a3-f393-e0a9-e50e24dcca9e"));
 							Console.WriteLine(characteristic.Status);
 							ok &= characteristic.Status == Windows.Devices.Bluetooth.GenericAttributeProfile.GattCommunicationStatus.Success;
-							_notifyCharacteristic = characteristic.Characteristics[0];
-							_notifyCharacteristic.ValueChanged += (Windows.Devices.Bluetooth.GenericAttributeProfile.GattCharacteristic sender, Windows.Devices.Bluetooth.GenericAttributeProfile.GattValueChangedEventArgs args) =>
+							if (ok)
 							{
-								// Notifications can split or join frames. Bytes build up in
-								// _receiveData, and every complete frame ending in CR LF is
-								// handled, then removed together with its CR LF.
-								byte[] bytes = args.CharacteristicValue.ToArray();
-								lock (_receiveData) {
-									_receiveData.AddRange(bytes);
-									bool skip = true;
-									while (skip) {
-										skip = false;
-										int len;
-										for (len = 0; len < _receiveData.Count - 1; len++) {
-											if (_receiveData[len] == 0x0d && _receiveData[len + 1] == 0x0a) {
-												skip = true;
-												break;
-											}
-										}
-										if (skip) {
-											// Byte 4 is the frame's command code. For 0xe1, byte 7
-											// is the number of tags, and blocks start at byte 8.
-											// Each block is a length byte followed by that many
-											// bytes.
-											if (len > 7 && _receiveData[4] == 0xe1) {
-												int cnt = _receiveData[7];
-												int offset = 8;
-												for (int i = 0; i < cnt; i++) {
-													if (offset >= _receiveData.Count)
+								_writeCharacteristic = characteristic.Characteristics[0];
+
+								Console.Write("Notify Characteristic: ");
+								characteristic = await service.Services[0].GetCharacteristicsForUuidAsync(Guid.Parse("6e400003-b5a3-f393-e0a9-e50e24dcca9e"));
+								Console.WriteLine(characteristic.Status);
+								ok &= characteristic.Status == Windows.Devices.Bluetooth.GenericAttributeProfile.GattCommunicationStatus.Success;
+								if (ok)
+								{
+									_notifyCharacteristic = characteristic.Characteristics[0];
+									_notifyCharacteristic.ValueChanged += (Windows.Devices.Bluetooth.GenericAttributeProfile.GattCharacteristic sender, Windows.Devices.Bluetooth.GenericAttributeProfile.GattValueChangedEventArgs args) =>
+									{
+										// Notifications can split or join frames. Bytes build up in
+										// _receiveData, and every complete frame ending in CR LF is
+										// handled, then removed together with its CR LF.
+										byte[] bytes = args.CharacteristicValue.ToArray();
+										lock (_receiveData) {
+											_receiveData.AddRange(bytes);
+											bool skip = true;
+											while (skip) {
+												skip = false;
+												int len;
+												for (len = 0; len < _receiveData.Count - 1; len++) {
+													if (_receiveData[len] == 0x0d && _receiveData[len + 1] == 0x0a) {
+														skip = true;
 														break;
-													int blockLen = _receiveData[offset];
-													// A block that runs past the buffered data stops
-													// parsing. The whole frame is still removed below.
-													if (blockLen < 4 || offset + blockLen >= _receiveData.Count)
-														break;
-													string tagid = "";
-													for (int j = 0; j < blockLen - 2; j++)
-														tagid += _receiveData[offset + j + 1].ToString("X02");
-													// The last two bytes of a block are a 16-bit value,
-													// read as negative tenths of a dBm. For example,
-													// 0xFC 0x18 is 64536, so 65535 - 64536 = 999, which
-													// gives -99.9 dBm.
-													float rssi = -(65535 - (_receiveData[offset + blockLen - 1] * 256 + _receiveData[offset + blockLen])) / 10.0f;
-													if (rssi > -150) {
-														Console.WriteLine("OK " + tagid + "," + rssi.ToString());
-														// Substring(4) drops the first two bytes (four hex
-														// characters) of the block data from the reported
-														// ID. Readings at -150 dBm or below are only logged.
-														_eventMan.Raise(new TagEventArgs(TagEventArgs.EventType.FINDTAG, tagid.Substring(4), _param.ReaderNumber, 0, 0, rssi));
-                                                    } else {
-														Console.WriteLine("NG " + tagid + "," + rssi.ToString());
 													}
-													offset += blockLen + 1;
 												}
-											} else if (len > 4 && _receiveData[4] == 0xe6 && _param.EnableTrigger) {
-												// イベント
-												_triggerPolling = !_triggerPolling;
-												if (_triggerPolling)
-													_writeCharacteristic.WriteValueAsync(CryptographicBuffer.CreateFromByteArray(START_INVENTORY), Windows.Devices.Bluetooth.GenericAttributeProfile.GattWriteOption.WriteWithResponse);
-												else
-													_writeCharacteristic.WriteValueAsync(CryptographicBuffer.CreateFromByteArray(STOP_INVENTORY), Windows.Devices.Bluetooth.GenericAttributeProfile.GattWriteOption.WriteWithResponse);
+												if (skip) {
+													// Byte 4 is the frame's command code. For 0xe1, byte 7
+													// is the number of tags, and blocks start at byte 8.
+													// Each block is a length byte followed by that many
+													// bytes.
+													if (len > 7 && _receiveData[4] == 0xe1) {
+														int cnt = _receiveData[7];
+														int offset = 8;
+														for (int i = 0; i < cnt; i++) {
+															if (offset >= _receiveData.Count)
+																break;
+															int blockLen = _receiveData[offset];
+															// A block that runs past the buffered data stops
+															// parsing. The whole frame is still removed below.
+															if (blockLen < 4 || offset + blockLen >= _receiveData.Count)
+																break;
+															string tagid = "";
+															for (int j = 0; j < blockLen - 2; j++)
+																tagid += _receiveData[offset + j + 1].ToString("X02");
+															// The last two bytes of a block are a 16-bit value,
+															// read as negative tenths of a dBm. For example,
+															// 0xFC 0x18 is 64536, so 65535 - 64536 = 999, which
+															// gives -99.9 dBm.
+															float rssi = -(65535 - (_receiveData[offset + blockLen - 1] * 256 + _receiveData[offset + blockLen])) / 10.0f;
+															if (rssi > -150) {
+																Console.WriteLine("OK " + tagid + "," + rssi.ToString());
+																// Substring(4) drops the first two bytes (four hex
+																// characters) of the block data from the reported
+																// ID. Readings at -150 dBm or below are only logged.
+																_eventMan.Raise(new TagEventArgs(TagEventArgs.EventType.FINDTAG, tagid.Substring(4), _param.ReaderNumber, 0, 0, rssi));
+		                                                    } else {
+																Console.WriteLine("NG " + tagid + "," + rssi.ToString());
+															}
+															offset += blockLen + 1;
+														}
+													} else if (len > 4 && _receiveData[4] == 0xe6 && _param.EnableTrigger) {
+														// イベント
+														_triggerPolling = !_triggerPolling;
+														if (_triggerPolling)
+															_writeCharacteristic.WriteValueAsync(CryptographicBuffer.CreateFromByteArray(START_INVENTORY), Windows.Devices.Bluetooth.GenericAttributeProfile.GattWriteOption.WriteWithResponse);
+														else
+															_writeCharacteristic.WriteValueAsync(CryptographicBuffer.CreateFromByteArray(STOP_INVENTORY), Windows.Devices.Bluetooth.GenericAttributeProfile.GattWriteOption.WriteWithResponse);
+													}
+														// This also runs for frames that match no branch, so
+														// unknown frames are thrown away.
+														_receiveData.RemoveRange(0, len + 2);
+												}
 											}
-												// This also runs for frames that match no branch, so
-												// unknown frames are thrown away.
-												_receiveData.RemoveRange(0, len + 2);
 										}
-									}
+									};
+									// Notifications arrive only after the CCCD is written. The handler is
+									// attached before this, so no early frame is missed.
+									var result = await _notifyCharacteristic.WriteClientCharacteristicConfigurationDescriptorAsync(Windows.Devices.Bluetooth.GenericAttributeProfile.GattClientCharacteristicConfigurationDescriptorValue.Notify);
 								}
-							};
-							// Notifications arrive only after the CCCD is written. The handler is
-							// attached before this, so no early frame is missed.
-							var result = await _notifyCharacteristic.WriteClientCharacteristicConfigurationDescriptorAsync(Windows.Devices.Bluetooth.GenericAttributeProfile.GattClientCharacteristicConfigurationDescriptorValue.Notify);
+							}
 						}
 
 						if (ok) 
