@@ -185,12 +185,16 @@ def cids(link, tags, args):
 
 
 def magellan(link, tags, args):
-    """Magellan: answers the Actions command, then sends each tag as an Info,Reply line."""
+    """Magellan: answers the Actions command, then sends each tag as an Info,Reply line, in two TCP segments as a
+    busy network may deliver it."""
     if link.until(b'\r\n') is None:
         return
     time.sleep(args.delay)
     for t in tags:
-        link.write(('Info,Reply: SpecificID %s, Ant 1\n' % tag_fields(t)[0][:8]).encode())
+        line = ('Info,Reply: SpecificID %s, Ant 1\n' % tag_fields(t)[0][:8]).encode()
+        link.write(line[:20])
+        time.sleep(0.2)
+        link.write(line[20:])
     link.drain()
 
 

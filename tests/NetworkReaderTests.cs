@@ -37,6 +37,15 @@ namespace Tests
 		public void Magellan()
 		{
 			Run(READER_PRODUCT.MAGELLAN, "magellan --tcp 8023 ABCD0001 ABCD0002", false, "127.0.0.1", 0, "ABCD0001", "ABCD0002");
+			// Started again right after a stop, it reconnects and reads.
+			using (new Device("magellan --tcp 8023 ABCD0001"))
+			using (ReaderRun run = new ReaderRun(READER_PRODUCT.MAGELLAN, ipAddress: "127.0.0.1"))
+			{
+				run.ExpectTags("ABCD0001");
+				run.Restart();
+				run.SkipTo(TagEventArgs.EventType.CONNECTED);
+				Assert.Equal("ABCD0001", run.Next(TagEventArgs.EventType.FINDTAG).TagID);
+			}
 		}
 
 		[Fact]
@@ -56,6 +65,15 @@ namespace Tests
 		public void SickRfu630()
 		{
 			Run(READER_PRODUCT.RFU630, "rfu630 --tcp 2111 --tcp 2112 " + Tag1 + ":1 " + Tag2 + ":3", false, "127.0.0.1", 0, Tag1 + ":1", Tag2 + ":3");
+			// A reader that drops its links and comes back is connected again.
+			using (ReaderRun run = new ReaderRun(READER_PRODUCT.RFU630, ipAddress: "127.0.0.1"))
+			{
+				using (new Device("rfu630 --tcp 2111 --tcp 2112 " + Tag1 + ":1"))
+					run.ExpectTags(Tag1 + ":1");
+				run.Next(TagEventArgs.EventType.DISCONNECTED);
+				using (new Device("rfu630 --tcp 2111 --tcp 2112 " + Tag2 + ":3"))
+					run.ExpectTags(Tag2 + ":3");
+			}
 		}
 
 		[Fact]

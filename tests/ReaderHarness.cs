@@ -79,11 +79,10 @@ namespace Tests
 			return e.Item2;
 		}
 
-		/// <summary>Stop, Disconnected, then Start again, as the Collector's stop and start of collection do.</summary>
+		/// <summary>Stop, then Start again at once, as the Collector's stop and start of collection do.</summary>
 		public void Restart()
 		{
 			Reader.Stop();
-			SkipTo(TagEventArgs.EventType.DISCONNECTED);
 			Reader.Start(param);
 		}
 

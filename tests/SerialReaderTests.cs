@@ -81,6 +81,7 @@ namespace Tests
 			{
 				run.ExpectTags("0102030405060708");
 				run.Restart();
+				run.SkipTo(TagEventArgs.EventType.DISCONNECTED);
 				run.Next(TagEventArgs.EventType.CONNECTED);
 			}
 		}

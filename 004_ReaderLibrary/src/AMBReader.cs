@@ -59,15 +59,18 @@ namespace ReaderLibrary
             _liveThreadStop = true;
             _liveCheckThread.Join(5000);
             _liveCheckThread = null;
-            if (_com != null && _com.IsOpen)
+            lock (_lock)
             {
-                _com.Close();
+                if (_com != null && _com.IsOpen)
+                {
+                    _com.Close();
+                }
+                if (_com != null)
+                {
+                    _com.Dispose();
+                }
+                _com = null;
             }
-            if (_com != null)
-            {
-                _com.Dispose();
-            }
-            _com = null;
             // DISCONNECTED is raised before the event queue is stopped, so listeners still receive
             // it.
             _eventMan.Raise(new TagEventArgs(TagEventArgs.EventType.DISCONNECTED, "", _param.ReaderNumber,0));

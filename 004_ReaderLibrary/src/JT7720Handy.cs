@@ -184,51 +184,58 @@ namespace ReaderLibrary
 
 		private void _com_DataReceived(object sender, SerialDataReceivedEventArgs e)
 		{
-			if (_com == null || _com.IsOpen == false)
+			try
 			{
-				return;
-			}
-
-			// The loop runs only while more than 3 bytes are buffered, so short leftovers wait for
-			// the next DataReceived event.
-			while (_com.BytesToRead>3)
-			{
-				try
+				if (_com == null || _com.IsOpen == false)
 				{
-					String s;
-					lock (_lock)
-					{
-						s = _com.ReadLine();
-					}
-					char[] array = s.ToCharArray();
+					return;
+				}
 
-					int i;
-					// Leading characters are skipped up to the first printable ASCII character
-					// other than '@' or '?'. For example, "\x02@AB12\r" becomes "AB12".
-					for (i = 0; i < array.Length; i++)
+				// The loop runs only while more than 3 bytes are buffered, so short leftovers wait for
+				// the next DataReceived event.
+				while (_com.BytesToRead>3)
+				{
+					try
 					{
-						// !～~（@を除く、?を除く）記号英数字の中にあれば抜ける
-						if ('!' <= array[i] && array[i] <= '~' && array[i] != '@' && array[i] != '?')
+						String s;
+						lock (_lock)
 						{
-							break;
+							s = _com.ReadLine();
+						}
+						char[] array = s.ToCharArray();
+
+						int i;
+						// Leading characters are skipped up to the first printable ASCII character
+						// other than '@' or '?'. For example, "\x02@AB12\r" becomes "AB12".
+						for (i = 0; i < array.Length; i++)
+						{
+							// !～~（@を除く、?を除く）記号英数字の中にあれば抜ける
+							if ('!' <= array[i] && array[i] <= '~' && array[i] != '@' && array[i] != '?')
+							{
+								break;
+							}
+						}
+
+						s = s.Substring(i).Replace("\r", "");
+
+						if (s.Length > 0)
+						{
+							OnFindTag(s);
 						}
 					}
+					catch(Exception)
+					{ 
 
-					s = s.Substring(i).Replace("\r", "");
-
-					if (s.Length > 0)
-					{
-						OnFindTag(s);
 					}
-				}
-				catch(Exception)
-				{ 
-
-				}
 					
 
 				
-			};
+				};
+			}
+			catch (Exception)
+			{
+				// liveCheck or Stop closed the port while it was being read.
+			}
 		}
 	}
 

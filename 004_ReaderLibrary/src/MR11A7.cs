@@ -142,38 +142,45 @@ namespace ReaderLibrary
 
         private void _com_DataReceived(object sender, SerialDataReceivedEventArgs e)
         {
-            if (_com == null || !_com.IsOpen)
+            try
             {
-                return;
+                if (_com == null || !_com.IsOpen)
+                {
+                    return;
+                }
+
+                while (_com.IsOpen && _com.BytesToRead > 0)
+                {
+                    try
+                    {
+                        string line;
+                        // Holding _lock keeps ReadLine from running while liveCheck closes or disposes
+                        // the port. A read that times out after 500 ms is swallowed, and the loop
+                        // retries while bytes remain.
+                        lock (_lock)
+                        {
+                            line = _com.ReadLine();
+                        }
+
+                        string[] data = line.Split(new char[] { ',' });
+                        if (data.Length == 0)
+                        {
+                            continue;
+                        }
+
+                        // Takes the last field, e.g. "1,2,AB12" gives "AB12". A line without commas is
+                        // reported whole.
+                        _eventMan.Raise(new TagEventArgs(TagEventArgs.EventType.FINDTAG, data[data.Length - 1], _param.ReaderNumber, 0));
+                    }
+                    catch (Exception ) 
+                    {
+
+                    }
+                }
             }
-
-            while (_com.IsOpen && _com.BytesToRead > 0)
+            catch (Exception)
             {
-                try
-                {
-                    string line;
-                    // Holding _lock keeps ReadLine from running while liveCheck closes or disposes
-                    // the port. A read that times out after 500 ms is swallowed, and the loop
-                    // retries while bytes remain.
-                    lock (_lock)
-                    {
-                        line = _com.ReadLine();
-                    }
-
-                    string[] data = line.Split(new char[] { ',' });
-                    if (data.Length == 0)
-                    {
-                        continue;
-                    }
-
-                    // Takes the last field, e.g. "1,2,AB12" gives "AB12". A line without commas is
-                    // reported whole.
-                    _eventMan.Raise(new TagEventArgs(TagEventArgs.EventType.FINDTAG, data[data.Length - 1], _param.ReaderNumber, 0));
-                }
-                catch (Exception ) 
-                {
-
-                }
+                // Stop closed the port while it was being read.
             }
         }
     }

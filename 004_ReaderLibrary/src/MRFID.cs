@@ -18,11 +18,11 @@ namespace ReaderLibrary
         const byte TYP_ACK1 = 0;
 
         /// <summary>
-        /// These buffers are static, so every MRFID instance shares the same send and receive
-        /// buffers.
+        /// Each instance has its own send and receive buffers; frames are built and sent under
+        /// _lock, which the receive handler also holds.
         /// </summary>
-        static List<byte> _sendData = new List<byte>();
-        static List<byte> _receiveData = new List<byte>();
+        List<byte> _sendData = new List<byte>();
+        List<byte> _receiveData = new List<byte>();
         int _packetNo = 0;
         object _lock = new object();
         object _receiveLock = new object();
@@ -57,32 +57,37 @@ namespace ReaderLibrary
 
         /// <summary>
         /// Stop shuts down the polling thread and then sends command 0x51 with parameters 1,1. It
-        /// waits, with no timeout, for the reader's reply before closing the port.
+        /// waits up to 5 s for the reader's reply before closing the port.
         /// </summary>
         public override void Stop()
         {
             if (_liveCheckThread == null) return;
             _poolingOK = false;
             _liveThreadStop = true;
-            // Join is capped at 5 s. The thread can outlive that wait while _buzzOn is set.
+            // Join is capped at 5 s. The thread can outlive that wait while _buzzOn is set; it is
+            // cleared then, so the thread ends instead of reopening the port closed below.
             _liveCheckThread.Join(5000);
             _liveCheckThread = null;
+            _buzzOn = false;
 
             if(IsConnected())
             {
                 _poolingOK = false;
 
-                _sendData.Clear();
-                _sendData.Add(0x51);
-                _sendData.Add(0);
-                _sendData.Add(0x03);
-                _sendData.Add(0x01);
-                _sendData.Add(0x01);
-                SendData(true);
+                lock (_lock)
+                {
+                    _sendData.Clear();
+                    _sendData.Add(0x51);
+                    _sendData.Add(0);
+                    _sendData.Add(0x03);
+                    _sendData.Add(0x01);
+                    _sendData.Add(0x01);
+                    SendData(true);
+                }
 
-                // This wait ends only when the receive handler sees the 0x51 reply. If the reader
-                // never replies, Stop never returns.
-                while (!_poolingOK)
+                // This wait ends when the receive handler sees the 0x51 reply, or after 5 s if the
+                // reader never replies.
+                for (int wait = 0; !_poolingOK && wait < 100; wait++)
                     System.Threading.Thread.Sleep(50);
             }
 
@@ -186,7 +191,7 @@ namespace ReaderLibrary
                     }
                 }
 
-                if (!_liveThreadStop)
+                if (!_liveThreadStop || _buzzOn)
                 {
                     if (_com != null && _com.IsOpen)
                         System.Threading.Thread.Sleep(250);
@@ -204,7 +209,7 @@ namespace ReaderLibrary
         {
             if(e.EventType == SerialPinChange.DsrChanged)
             {
-                if(_com.CDHolding)
+                if(_com.DsrHolding)
                     OnConnected();
                 else
                     OnDisconnected();
@@ -213,7 +218,7 @@ namespace ReaderLibrary
 
         void _com_DataReceived(object sender, SerialDataReceivedEventArgs e)
         {
-            lock(_receiveLock)
+            lock(_lock)
             {
                 if (_com == null || !_com.IsOpen) return;
                 if (_com.BytesToRead == 0) return;
@@ -285,7 +290,11 @@ namespace ReaderLibrary
                         {
                             try
                             {
-                                nn = _com.Read(debuf, 0, dataSize + 2);
+                                // The payload may come in several pieces; each Read waits up to
+                                // ReadTimeout for the next one.
+                                nn = 0;
+                                while (nn < dataSize + 2)
+                                    nn += _com.Read(debuf, nn, dataSize + 2 - nn);
                             }
                             catch
                             {
@@ -399,6 +408,8 @@ namespace ReaderLibrary
                                         }
                                     }
                                 }
+                                // Whatever its type, a whole frame leaves no header behind.
+                                _receiveData.Clear();
                             }
                         }
                     }

@@ -37,6 +37,12 @@ namespace ReaderLibrary
 
         public override void Start(ReaderParameter param)
         {
+            // A Stop the live thread has not handled yet is let finish first: it closes the link,
+            // raises DISCONNECTED and stops the event manager before this resumes them.
+            while (_liveThreadStop && _connected)
+            {
+                Thread.Sleep(100);
+            }
             // Ignored while connected, so new parameters apply only after a disconnect.
             if (_connected)
             {
@@ -189,71 +195,83 @@ namespace ReaderLibrary
                 return;
             }
 
-            if (num_of_received_bytes > 0)
+            try
             {
-                state.ReceivedData.Write(state.ReceiveBuffer, 0, num_of_received_bytes);
-
-                // Parses whenever nothing more is queued. Everything accumulated, complete or not,
-                // is parsed as lines and then discarded.
-                if (state.Socket.Available == 0)
+                if (num_of_received_bytes > 0)
                 {
-                    // Removes duplicates only within one parsed batch. The same tag in a later
-                    // batch is raised again.
-                    List<string> arrTags = new List<string>();
+                    state.ReceivedData.Write(state.ReceiveBuffer, 0, num_of_received_bytes);
 
-                    string[] lines = Encoding.ASCII.GetString(state.ReceivedData.ToArray()).Split(new char[] { '\n' });
-
-                    for (int i = 0; i < lines.Length; i++)
+                    // Parses whenever nothing more is queued. The complete lines are parsed; a line
+                    // still incomplete is kept for the next data.
+                    if (state.Socket.Available == 0)
                     {
-                        string line = lines[i];
-                        if (line == "")
-                        {
-                            continue;
-                        }
+                        // Removes duplicates only within one parsed batch. The same tag in a later
+                        // batch is raised again.
+                        List<string> arrTags = new List<string>();
 
-                        int index;
+                        string[] lines = Encoding.ASCII.GetString(state.ReceivedData.ToArray()).Split(new char[] { '\n' });
 
-                        // Info,Reply: SpecificID FFFFFFFF, ...
-                        if (line.Contains("Info,Reply:"))
+                        for (int i = 0; i < lines.Length - 1; i++)
                         {
-                            index = line.IndexOf("SpecificID ");
-                            // "SpecificID " is 11 characters, and the tag is the next 8. E.g.
-                            // index 20 needs length ≥ 39 and takes characters 31–38.
-                            if (index > 0 && line.Length >= index + 11 + 8)
+                            string line = lines[i];
+                            if (line == "")
                             {
-                                string tag = line.Substring(index + 11, 8);
+                                continue;
+                            }
 
-                                if (!arrTags.Contains(tag))
+                            int index;
+
+                            // Info,Reply: SpecificID FFFFFFFF, ...
+                            if (line.Contains("Info,Reply:"))
+                            {
+                                index = line.IndexOf("SpecificID ");
+                                // "SpecificID " is 11 characters, and the tag is the next 8. E.g.
+                                // index 20 needs length ≥ 39 and takes characters 31–38.
+                                if (index > 0 && line.Length >= index + 11 + 8)
                                 {
-                                    arrTags.Add(tag);
-                                    _eventMan.Raise(new TagEventArgs(TagEventArgs.EventType.FINDTAG, tag, _param.ReaderNumber, 0));
+                                    string tag = line.Substring(index + 11, 8);
+
+                                    if (!arrTags.Contains(tag))
+                                    {
+                                        arrTags.Add(tag);
+                                        _eventMan.Raise(new TagEventArgs(TagEventArgs.EventType.FINDTAG, tag, _param.ReaderNumber, 0));
+                                    }
                                 }
                             }
-                        }
-                        else if (line.Contains("Info,Tag:"))
-                        {
-                            index = line.IndexOf("Expired ");
-                            // "Expired " is 8 characters, and the tag is the next 8. E.g. index 10
-                            // needs length ≥ 26.
-                            if (index > 0 && line.Length >= index + 8 + 8)
+                            else if (line.Contains("Info,Tag:"))
                             {
-                                string tag = line.Substring(index + 8, 8);
-                                _eventMan.Raise(new TagEventArgs(TagEventArgs.EventType.LOSTTAG, tag, _param.ReaderNumber, 0));
+                                index = line.IndexOf("Expired ");
+                                // "Expired " is 8 characters, and the tag is the next 8. E.g. index 10
+                                // needs length ≥ 26.
+                                if (index > 0 && line.Length >= index + 8 + 8)
+                                {
+                                    string tag = line.Substring(index + 8, 8);
+                                    _eventMan.Raise(new TagEventArgs(TagEventArgs.EventType.LOSTTAG, tag, _param.ReaderNumber, 0));
+                                }
                             }
+
                         }
+                        state.ReceivedData.Close();
 
+                        state.ReceivedData = new MemoryStream();
+                        byte[] rest = Encoding.ASCII.GetBytes(lines[lines.Length - 1]);
+                        state.ReceivedData.Write(rest, 0, rest.Length);
                     }
-                    state.ReceivedData.Close();
 
-                    state.ReceivedData = new MemoryStream();
+                    state.Socket.BeginReceive(state.ReceiveBuffer, 0, state.ReceiveBuffer.Length, SocketFlags.None, new AsyncCallback(ReceiveDataCallback), state);
                 }
-
-                state.Socket.BeginReceive(state.ReceiveBuffer, 0, state.ReceiveBuffer.Length, SocketFlags.None, new AsyncCallback(ReceiveDataCallback), state);
+                else
+                {
+                    // Zero bytes means the peer closed the connection.
+                    state.Socket.Close();
+                    _connected = false;
+                    _eventMan.Raise(new TagEventArgs(TagEventArgs.EventType.DISCONNECTED, "", _param.ReaderNumber, 0));
+                }
             }
-            else
+            catch (Exception)
             {
-                // Zero bytes means the peer closed the connection.
-                state.Socket.Close();
+                // The socket was closed (by Stop's live thread, or the link dropped) while the
+                // data was handled; the receive chain ends as in EndReceive's failures.
                 _connected = false;
                 _eventMan.Raise(new TagEventArgs(TagEventArgs.EventType.DISCONNECTED, "", _param.ReaderNumber, 0));
             }

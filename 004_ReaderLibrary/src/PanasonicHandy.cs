@@ -145,9 +145,8 @@ namespace ReaderLibrary
 				return;
 			}
 
-			// Only DSR changes are acted on here, while the decision itself is based on the
-			// carrier detect state.
-			if (e.EventType == SerialPinChange.DsrChanged)
+			// A carrier detect change tells whether the device is there.
+			if (e.EventType == SerialPinChange.CDChanged)
 			{
 
 				
@@ -170,27 +169,35 @@ namespace ReaderLibrary
 
 		private void _com_DataReceived(object sender, SerialDataReceivedEventArgs e)
 		{
-			if (_com == null || _com.IsOpen == false)
+			try
 			{
-				return;
+				if (_com == null || _com.IsOpen == false)
+				{
+					return;
+				}
+
+				while (_com.BytesToRead > 0)
+				{
+					String f;
+					lock (_lock)
+					{
+						// ReadLine is affected by ReadTimeout, which is 500 ms. An incomplete line
+						// throws a TimeoutException here, which ends this handler.
+						f = _com.ReadLine();
+					}
+
+					if (f.Length > 0)
+					{
+						OnFindTag(f);
+
+					}
+				};
 			}
-
-			while (_com.BytesToRead > 0)
+			catch (Exception)
 			{
-				String f;
-				lock (_lock)
-				{
-					// ReadLine is affected by ReadTimeout, which is 500 ms. An incomplete line
-					// throws a TimeoutException here that this handler does not catch.
-					f = _com.ReadLine();
-				}
-
-				if (f.Length > 0)
-				{
-					OnFindTag(f);
-
-				}
-			};
+				// A line not ended within ReadTimeout, or the port closed by liveCheck or Stop
+				// while it was read.
+			}
 
 		}
 	}

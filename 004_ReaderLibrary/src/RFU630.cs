@@ -111,7 +111,7 @@ namespace ReaderLibrary
         /// <summary>
         /// The live thread is stopped first, so that it cannot reconnect while the connection state
         /// is being torn down. The DISCONNECTED event is raised only if a connection had actually
-        /// been made.
+        /// been made and is still up.
         /// </summary>
         public override void Stop()
         {
@@ -121,9 +121,11 @@ namespace ReaderLibrary
                 _liveCheckThread.Join(5000);
             }
             _liveCheckThread = null;
-            if (!_connected) return;
-            _connected = false;
-            _eventMan.Raise(new TagEventArgs(TagEventArgs.EventType.DISCONNECTED, "", _param.ReaderNumber));
+            if (_connected)
+            {
+                _connected = false;
+                _eventMan.Raise(new TagEventArgs(TagEventArgs.EventType.DISCONNECTED, "", _param.ReaderNumber));
+            }
             _eventMan.Stop();
             _tagList.Clear();
         }
@@ -140,7 +142,8 @@ namespace ReaderLibrary
                 return;
             }
 
-            _tagList.Clear();
+            lock (_lock)
+                _tagList.Clear();
             SendData("sMN MIStartIn");
         }
 
@@ -151,7 +154,8 @@ namespace ReaderLibrary
             if (!_connected) return;
 
             SendData("sMN MIStopIn");
-            _tagList.Clear();
+            lock (_lock)
+                _tagList.Clear();
         }
 
         /// <summary>
@@ -267,20 +271,23 @@ namespace ReaderLibrary
                 if (!_liveThreadStop) Thread.Sleep(1000);
             }
             // Runs on the live thread after the stop flag is seen. Both sockets are shut down
-            // here, not in Stop.
-            if (_connected)
+            // here, not in Stop, under the lock that Disconnect also takes.
+            lock (_lock)
             {
-                if (_socket != null)
+                if (_connected)
                 {
-                    _socket.Shutdown(SocketShutdown.Both);
-                    _socket.Close();
-                    _socket = null;
-                }
-                if (_socket_subscribe != null)
-                {
-                    _socket_subscribe.Shutdown(SocketShutdown.Both);
-                    _socket_subscribe.Close();
-                    _socket_subscribe = null;
+                    if (_socket != null)
+                    {
+                        _socket.Shutdown(SocketShutdown.Both);
+                        _socket.Close();
+                        _socket = null;
+                    }
+                    if (_socket_subscribe != null)
+                    {
+                        _socket_subscribe.Shutdown(SocketShutdown.Both);
+                        _socket_subscribe.Close();
+                        _socket_subscribe = null;
+                    }
                 }
             }
         }
@@ -356,8 +363,28 @@ namespace ReaderLibrary
         }
 
         /// <summary>
+        /// A dropped link closes both sockets and raises DISCONNECTED; liveCheck connects again on
+        /// its next pass. A socket that is no longer the current one (closed by Stop or by an
+        /// earlier drop) changes nothing.
+        /// </summary>
+        private void Disconnect(Socket socket)
+        {
+            lock (_lock)
+            {
+                if (!_connected || (socket != _socket && socket != _socket_subscribe)) return;
+                _connected = false;
+                if (_socket != null) _socket.Close();
+                if (_socket_subscribe != null) _socket_subscribe.Close();
+                _socket = null;
+                _socket_subscribe = null;
+                _tagList.Clear();
+                _eventMan.Raise(new TagEventArgs(TagEventArgs.EventType.DISCONNECTED, "", _param.ReaderNumber));
+            }
+        }
+
+        /// <summary>
         /// Data on the command port is collected and then dropped; replies are not interpreted. A
-        /// read of zero bytes or a socket error triggers Stop.
+        /// read of zero bytes or a socket error drops the link (Disconnect).
         /// </summary>
         private void ReceiveDataCallback(IAsyncResult iAsync_result)
         {
@@ -371,12 +398,12 @@ namespace ReaderLibrary
                 }
                 catch (ObjectDisposedException)
                 {
-                    Stop();
+                    Disconnect(asyncStateObject.Socket);
                     return;
                 }
                 catch (SocketException)
                 {
-                    Stop();
+                    Disconnect(asyncStateObject.Socket);
                     return;
                 }
 
@@ -397,7 +424,7 @@ namespace ReaderLibrary
                 }
                 else
                 {
-                    Stop();
+                    Disconnect(asyncStateObject.Socket);
                 }
             }
             catch (Exception)
@@ -417,12 +444,12 @@ namespace ReaderLibrary
                 }
                 catch (ObjectDisposedException)
                 {
-                    Stop();
+                    Disconnect(asyncStateObject.Socket);
                     return;
                 }
                 catch (SocketException)
                 {
-                    Stop();
+                    Disconnect(asyncStateObject.Socket);
                     return;
                 }
 
@@ -509,7 +536,7 @@ namespace ReaderLibrary
                 }
                 else
                 {
-                    Stop();
+                    Disconnect(asyncStateObject.Socket);
                 }
             }
             catch (Exception)
