@@ -241,7 +241,10 @@ def v780(link, tags, args):
         words = len(code) // 2
         records += bytes(2) + bytes([words << 3, 0]) + code.ljust(62, b'\0') + struct.pack('<h', rssi)
     payload = bytes([0x64]) + bytes(3) + bytes([len(tags)]) + records
-    link.write(struct.pack('>HHH', transaction, 0, len(payload) + 1) + b'\x01' + payload)
+    reply = struct.pack('>HHH', transaction, 0, len(payload) + 1) + b'\x01' + payload
+    link.write(reply[:20])   # in two TCP segments, as a busy network may deliver it
+    time.sleep(0.2)
+    link.write(reply[20:])
     link.drain()
 
 
@@ -302,15 +305,22 @@ def asi(link, tags, args):
 
 
 def tr3(link, tags, args):
-    """TAKAYA TR3: answers the setup command, then pushes each ID in a 64 frame."""
-    if not link.frame(timeout=None):
-        return
-    link.write(asi_frame(b'\x00\x30\x00'))
-    time.sleep(args.delay)
-    for t in tags:
-        link.write(asi_frame(b'\x00\x64\x08' + bytes(reversed(bytes.fromhex(tag_fields(t)[0][-16:])))))
-        time.sleep(0.2)
-    link.drain()
+    """TAKAYA TR3: answers each setup command (4E); after the first, pushes each ID in a 64 frame."""
+    sent = False
+    while True:
+        request = link.frame(timeout=None)
+        if not request:
+            return
+        if b'\x4e' not in request:
+            continue
+        link.write(asi_frame(b'\x00\x30\x00'))
+        if sent:
+            continue
+        time.sleep(args.delay)
+        for t in tags:
+            link.write(asi_frame(b'\x00\x64\x08' + bytes(reversed(bytes.fromhex(tag_fields(t)[0][-16:])))))
+            time.sleep(0.2)
+        sent = True
 
 
 def takaya(link, tags, args):

@@ -52,6 +52,13 @@ namespace Tests
 		public void DensoTableScanner()
 		{
 			Run(READER_PRODUCT.UR20, "line --tcp 4337 " + Tag1 + " " + Tag2, 1, Tag1, Tag2);
+			// A reader that goes away is reported.
+			using (ReaderRun run = new ReaderRun(READER_PRODUCT.UR20, comPort: 1))
+			{
+				using (new Device("line --tcp 4337 " + Tag1))
+					run.ExpectTags(Tag1);
+				run.Next(TagEventArgs.EventType.DISCONNECTED);
+			}
 		}
 
 		[Fact]

@@ -118,6 +118,15 @@ namespace Tests
 		public void ImpinjRevolution()
 		{
 			Run(READER_PRODUCT.REVOLUTION, "line --tcp 5084 " + Tag1 + ",1,-50 " + Tag2 + ",2,-60", false, "127.0.0.1", 0, Tag1 + ":1", Tag2 + ":2");
+			// A reader whose link drops is reported and connected again.
+			using (ReaderRun run = new ReaderRun(READER_PRODUCT.REVOLUTION, ipAddress: "127.0.0.1"))
+			{
+				using (new Device("line --tcp 5084 " + Tag1 + ",1,-50"))
+					run.ExpectTags(Tag1 + ":1");
+				run.Next(TagEventArgs.EventType.DISCONNECTED);
+				using (new Device("line --tcp 5084 " + Tag2 + ",2,-60"))
+					run.ExpectTags(Tag2 + ":2");
+			}
 		}
 
 		[Fact]

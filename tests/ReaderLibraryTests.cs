@@ -52,6 +52,7 @@ namespace Tests
 			Assert.Equal(1013, f[0]);
 			Assert.Equal(50, f[1], 6);
 			Assert.Equal(25, f[2], 6);
+			Assert.Equal(new[] { "絶対圧力", "湿度", "温度" }, Array.ConvertAll(farsens.GetValueProperties("Cyclon V3"), p => p.NAME));
 			Assert.Empty(farsens.GetSensorValues("Cyclon V3", "0000881310270000"));
 
 			SensorTag lapis = SensorTag.GetSensorTag("E4", "E2833805000000");

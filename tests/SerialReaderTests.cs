@@ -90,6 +90,15 @@ namespace Tests
 		public void TakayaTr3()
 		{
 			Run(READER_PRODUCT.TR3, 43, "tr3 0102030405060708 1112131415161718", "0102030405060708", "1112131415161718");
+			// Stopped and started again, it sends the start command anew.
+			using (Serial(43, "tr3 0102030405060708"))
+			using (ReaderRun run = new ReaderRun(READER_PRODUCT.TR3, comPort: 43))
+			{
+				run.ExpectTags("0102030405060708");
+				run.Restart();
+				run.SkipTo(TagEventArgs.EventType.DISCONNECTED);
+				run.Next(TagEventArgs.EventType.CONNECTED);
+			}
 		}
 
 		[Fact]

@@ -129,6 +129,12 @@ namespace ReaderLibrary
                                         }
                                     }
                                 }
+                                // A scan that finds no reader releases its context; the next pass
+                                // establishes a new one.
+                                if (_readerName.Equals(""))
+                                {
+                                    ModWinsCard.SCardReleaseContext(hContext);
+                                }
                             }
 
                         }

@@ -877,6 +877,12 @@ namespace ReaderLibrary
                             _reader.SetAntennaState(0, state);
                             _reader.SetAntennaState(1, state);
 
+                            // The thread of an earlier open ends before the new one starts.
+                            if (_inventoryThread != null)
+                            {
+                                _inventoryThreadStop = true;
+                                _inventoryThread.Join();
+                            }
                             _inventoryThread = new System.Threading.Thread(inventory);
                             _inventoryThread.IsBackground = true;
                             _inventoryThreadStop = false;
@@ -969,10 +975,10 @@ namespace ReaderLibrary
     public class BALTECH : ReaderBase
     {
         /// <summary>
-        /// Both buffers are static, so they are shared by every BALTECH instance.
+        /// Each instance has its own send and receive buffers.
         /// </summary>
-        private static List<byte> _sendData = new List<byte>();
-        private static List<byte> _receiveData = new List<byte>();
+        private List<byte> _sendData = new List<byte>();
+        private List<byte> _receiveData = new List<byte>();
         private byte _type;
         private System.Threading.Thread _liveCheckThread;
         private volatile bool _liveThreadStop;
@@ -1274,8 +1280,9 @@ namespace ReaderLibrary
                 //TAG Found
                 case 5:
                     // Byte 3 is the ID length, limited here to 12. The ID bytes start at index 5
-                    // and are reversed. For example, a length of 4 reads bytes 8, 7, 6, 5.
-                    if ((_receiveData.Count > 11) && (_receiveData[3] < 13))
+                    // and are reversed. For example, a length of 4 reads bytes 8, 7, 6, 5. A reply
+                    // shorter than its stated length is skipped.
+                    if ((_receiveData.Count > 11) && (_receiveData[3] < 13) && (_receiveData.Count >= 5 + _receiveData[3]))
                     {
                         byte[] tidBytes = new byte[(int)_receiveData[3]];
                         for (int i = 0; i < _receiveData[3]; i++)

@@ -88,8 +88,9 @@ namespace ReaderLibrary
                         // sequence is not re-added, so the read happens only once.
                         return;
                     }
-                    else
+                    else if (readResult.Result == ReadResultStatus.Success)
                     {
+                        // A failed read carries no data and is tried again with the sequence.
                         // LAPIS reads 53 words, but only the last 12 hex characters (6 bytes) go
                         // to the converter. For example, a 212-character string is cut to its
                         // final 12 characters.
@@ -122,6 +123,9 @@ namespace ReaderLibrary
                         else
                             _eventMan.Raise(new TagEventArgs(TagEventArgs.EventType.SENSORSETTING, 
                                 writeResult.Tag.Epc.ToHexString(), "SET SETTING ERROR"));
+                        // A settings write, like a settings read, runs once: no sequence is
+                        // re-added.
+                        return;
                     }
                 }
             }
@@ -202,12 +206,12 @@ namespace ReaderLibrary
         public void TIDPollingStart()
         {
             _pollingType = 1;
-            // The reader is queried before the connection check, so this call needs an active
-            // connection.
+            // Before the connection the request is remembered; liveCheck then connects with the
+            // TID included and starts reading.
+            if (_connected == false) { _pollingStart = true; return; }
             Settings settings = _reader.QuerySettings();
             settings.Report.IncludeFastId = true;
             _reader.ApplySettings(settings);
-            if (_connected == false) { _pollingStart = true; return; }
             _tagList.Clear();
             _reader.Start();
         }
@@ -476,6 +480,12 @@ namespace ReaderLibrary
             {
                 lock (_lock)
                 {
+                    // A reader whose link dropped is reported and connected again below.
+                    if (_connected && _reader.IsConnected == false)
+                    {
+                        _connected = false;
+                        _eventMan.Raise(new TagEventArgs(TagEventArgs.EventType.DISCONNECTED, "", _param.ReaderNumber, 0));
+                    }
                     if (_connected == false)
                     {
                         try
@@ -483,6 +493,8 @@ namespace ReaderLibrary
 
                             _reader.Connect(_param.IPAddress);
                             _settings = _reader.QueryDefaultSettings();
+                            if (_pollingType == 1)
+                                _settings.Report.IncludeFastId = true;
                             if (_xspan == false)
                             {
                                 _settings.Report.IncludeAntennaPortNumber = true;

@@ -100,11 +100,17 @@ namespace ReaderLibrary
                 lock (_lock)
                 {
                     // Until the handshake reply sets _connected, each pass opens a new socket and
-                    // sends the handshake again. The previous socket is not closed.
+                    // sends the handshake again. The previous socket is closed first.
                     if (!_connected)
                     {
                         try
                         {
+                            if (_socket != null)
+                            {
+                                Socket unanswered = _socket;
+                                _socket = null;
+                                unanswered.Close();
+                            }
                             if (Open(IPAddress.Parse(_param.IPAddress), _param.StreamPort))
                             {
                                 SendData("KEYENCE");                                
@@ -121,7 +127,14 @@ namespace ReaderLibrary
             {
                 if (_socket != null)
                 {
-                    _socket.Shutdown(SocketShutdown.Both);
+                    try
+                    {
+                        _socket.Shutdown(SocketShutdown.Both);
+                    }
+                    catch (ObjectDisposedException)
+                    {
+                        // The receive callback closed it when the reader closed the link.
+                    }
                     _socket.Close();
                     _socket = null;
                 }
@@ -179,14 +192,16 @@ namespace ReaderLibrary
                 {
                     iRxBytes = asyncStateObject.Socket.EndReceive(iAsync_result);
                 }
+                // A socket that is no longer the current one (an unanswered handshake's) stops
+                // nothing.
                 catch (ObjectDisposedException)
                 {
-                    Stop();
+                    if (asyncStateObject.Socket == _socket) Stop();
                     return;
                 }
                 catch (SocketException)
                 {
-                    Stop();
+                    if (asyncStateObject.Socket == _socket) Stop();
                     return;
                 }
 
@@ -224,7 +239,7 @@ namespace ReaderLibrary
                 else
                 {
                     asyncStateObject.Socket.Close();
-                    Stop();
+                    if (asyncStateObject.Socket == _socket) Stop();
                 }
             }
             catch (Exception)

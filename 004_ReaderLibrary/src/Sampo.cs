@@ -145,8 +145,9 @@ namespace ReaderLibrary
                 }
                 _reader.ClearTags();
 
-                // The stream can stop by itself, so it is restarted to keep inventory running.
-                if (e.data.stopped)
+                // The stream can stop by itself, so it is restarted to keep inventory running,
+                // unless Stop ended it.
+                if (e.data.stopped && !_liveThreadStop)
                     _reader.StartInventoryStream();
             }
         }

@@ -94,7 +94,8 @@ namespace ReaderLibrary
                 _sendData.Add(0x00);	//Filter offset
                 _sendData.Add(0x00);	//Filter offset
                 SendData(0x4E, 7);
-                _tagList.Clear();
+                lock (_lock)
+                    _tagList.Clear();
             }
         }
 
@@ -121,7 +122,8 @@ namespace ReaderLibrary
                 _sendData.Add(0x00);    //Filter offset
                 _sendData.Add(0x00);    //Filter offset
                 SendData(0x4E, 7);
-                _tagList.Clear();
+                lock (_lock)
+                    _tagList.Clear();
             }
         }
 
@@ -160,7 +162,8 @@ namespace ReaderLibrary
                 _sendData.Add(0x01);    //Bank value
                 SendData(0x55, 11);
 
-                _tagList.Clear();
+                lock (_lock)
+                    _tagList.Clear();
 
                 _sendData.Clear();
                 _sendData.Add(0x00);    //Filter Data Length
@@ -263,7 +266,8 @@ namespace ReaderLibrary
                 _sendData.Add(0x01);    // Device default
                 SendData(0x55, 11);
 
-                _tagList.Clear();
+                lock (_lock)
+                    _tagList.Clear();
 
                 _sendData.Clear();
                 _sendData.Add(0x00);    //Filter Data Length
@@ -419,7 +423,8 @@ namespace ReaderLibrary
                 _sendData.Add(0x07);    // See below for device default
                 SendData(0x55, 11);
 
-                _tagList.Clear();
+                lock (_lock)
+                    _tagList.Clear();
 
                 _sendData.Clear();
                 _sendData.Add(0x00);    //Filter Data Length
@@ -469,7 +474,8 @@ namespace ReaderLibrary
                 _sendData.Add(0x06);    // See below for device default
                 SendData(0x55, 11);
 
-                _tagList.Clear();
+                lock (_lock)
+                    _tagList.Clear();
 
                 _sendData.Clear();
                 _sendData.Add(0x00);    //Filter Data Length
@@ -672,7 +678,7 @@ namespace ReaderLibrary
             _sendData.Clear();
             _sendData.Add(0x33);	//Module Control
             _sendData.Add(0x01);
-            _sendData.Add(0x01);	//[3:0] : RF Power Control Enable
+            _sendData.Add(0x02);	//0x02 : HOST -> TAKAYA
             _sendData.Add((byte)((int)(_takayaParam.ExPowerDbm * 10) & 0xFF));	//Low Byte : Forward Power Level
             _sendData.Add((byte)((int)(_takayaParam.ExPowerDbm * 10) >> 8));	//High Byte : Reverse Power Level
             // It relies on the module information reply having filled the six saved bytes; before
@@ -723,7 +729,8 @@ namespace ReaderLibrary
                             string a = ex.Message;
                         }
                     }
-                    if (_com.IsOpen == false)
+                    // A failed version request has already dropped the port (SendData).
+                    if (_com != null && _com.IsOpen == false)
                     {
                         _com.Close();
                         _com.Dispose();
@@ -809,9 +816,8 @@ namespace ReaderLibrary
                     }
 
                     // Bytes are dropped until an STX (0x02) starts the buffer, so noise between
-                    // frames is skipped. If the first Read fails the list is empty and this index
-                    // throws.
-                    if (_receiveData[0] != 0x02)
+                    // frames is skipped. A failed first Read leaves the list empty.
+                    if (_receiveData.Count > 0 && _receiveData[0] != 0x02)
                     {
                         _receiveData.Clear();
                     }
@@ -846,7 +852,7 @@ namespace ReaderLibrary
         private void receiveDataHandle()
         {
             // Only complete frames are handled; a partial buffer is silently ignored.
-            if (_receiveData.Count > 2 && _receiveData.Count == _receiveData[3] + 7)
+            if (_receiveData.Count > 3 && _receiveData.Count == _receiveData[3] + 7)
             {
                 if (_receiveData[2] == 0x30)
                 {

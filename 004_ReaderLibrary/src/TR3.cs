@@ -15,11 +15,10 @@ namespace ReaderLibrary
         private const byte ETX = 0x03;
 
         /// <summary>
-        /// These buffers are static, so every TR3 instance shares them; two readers running at once
-        /// would mix their frames.
+        /// Each instance has its own send and receive buffers.
         /// </summary>
-        private static List<byte> _sendData = new List<byte>();
-        private static List<byte> _receiveData = new List<byte>();
+        private List<byte> _sendData = new List<byte>();
+        private List<byte> _receiveData = new List<byte>();
         private int _port;
         private int _persist;
         private bool _connected;
@@ -86,7 +85,9 @@ namespace ReaderLibrary
                 {
                     if (_com == null)
                     {
+                        // A new port starts unconnected, so the start command is sent again.
                         _readOK = false;
+                        _connected = false;
                         _com = new System.IO.Ports.SerialPort("COM" + _port.ToString());
                         _com.BaudRate = 19200;
                         _com.RtsEnable = true;
@@ -171,9 +172,9 @@ namespace ReaderLibrary
 
         void _com_PinChanged(object sender, SerialPinChangedEventArgs e)
         {
-            if (e.EventType == SerialPinChange.DsrChanged)
+            if (e.EventType == SerialPinChange.DsrChanged && _com != null)
             {
-                if (_com.CDHolding) OnConnected();
+                if (_com.DsrHolding) OnConnected();
                 else OnDisconnected();
             }
         }
@@ -233,14 +234,19 @@ namespace ReaderLibrary
 
                                     string sTagId = BitConverter.ToString(tagID).ToUpper().Replace("-", "");
 
-                                    if (_tagList.ContainsKey(sTagId))
+                                    // Takes the live-check lock, under which liveCheck enumerates
+                                    // _tagList.
+                                    lock (_lock)
                                     {
-                                        _tagList[sTagId] = Environment.TickCount;
-                                    }
-                                    else
-                                    {
-                                        _tagList.Add(sTagId, Environment.TickCount);
-                                        OnFindTag(sTagId);
+                                        if (_tagList.ContainsKey(sTagId))
+                                        {
+                                            _tagList[sTagId] = Environment.TickCount;
+                                        }
+                                        else
+                                        {
+                                            _tagList.Add(sTagId, Environment.TickCount);
+                                            OnFindTag(sTagId);
+                                        }
                                     }
                                 }
 

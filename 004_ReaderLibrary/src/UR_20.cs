@@ -129,9 +129,13 @@ namespace ReaderLibrary
                         {
                             UInt32 result = UtsGetUii((Byte)_port, out uiiDatas, 500, out getCount, out restCount);
 
-                            // Result 1 retries at once with no delay, so a reader that keeps
-                            // returning 1 holds this loop and _lock.
-                            if (result ==1) continue;
+                            // Result 1 asks for the call again; it is retried every 10 ms until
+                            // Stop.
+                            if (result == 1 && _liveThreadStop == false)
+                            {
+                                System.Threading.Thread.Sleep(10);
+                                continue;
+                            }
                             if (result != 0) break;
                                 
                             for (int i = 0; i < getCount; i++)
@@ -150,6 +154,14 @@ namespace ReaderLibrary
                             }
                             if (restCount == 0) break;
                         }
+                    }
+                    else if (_open)
+                    {
+                        // A reader that no longer takes the read is closed, reported and opened
+                        // again on a later pass.
+                        UtsClose((Byte)_port);
+                        _open = false;
+                        _eventMan.Raise(new TagEventArgs(TagEventArgs.EventType.DISCONNECTED, "", _param.ReaderNumber, 0));
                     }
 
                     if (_tagList.Count > 0)

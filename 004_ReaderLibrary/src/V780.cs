@@ -252,9 +252,11 @@ namespace ReaderLibrary
             if (receiveLength > 0)
             {
                 async.ReceivedData.Write(async.ReceiveBuffer, 0, receiveLength);
-                // Data is treated as one message only when nothing more is waiting; a message
-                // split across reads stays buffered until then.
-                if (async.Socket.Available == 0)
+                // Data is treated as one message once it holds the length that its header gives
+                // (bytes 4-5 count the bytes after them); a message split across reads stays
+                // buffered until then.
+                byte[] buffered = async.ReceivedData.ToArray();
+                if (buffered.Length >= 6 && buffered.Length >= 6 + buffered[4] * 256 + buffered[5])
                 {
                     byte[] temp = async.ReceivedData.ToArray();
                     async.ReceivedData.Close();
@@ -331,6 +333,11 @@ namespace ReaderLibrary
             }
             catch (Exception)
             {
+                // A send that failed while a reply was handled (the reader dropped the link) ends
+                // the receive chain: the link is reported down and liveCheck connects again.
+                if (_socket != null) _socket.Close();
+                _connected = false;
+                _eventMan.Raise(new TagEventArgs(TagEventArgs.EventType.DISCONNECTED, "", _param.ReaderNumber, 0));
             }
         }
     }

@@ -121,7 +121,7 @@ namespace ReaderLibrary.Sensor {
 				"Cyclon V3",
 				new ValueProperty[] {
 					new ValueProperty("絶対圧力", "mb", (decimal)(140000 * 0.1), (decimal)(0 * 0.1), 0),
-					new ValueProperty("温度", "℃", (decimal)(850 * 0.1), (decimal)(-400 * 0.1), 1),
+					new ValueProperty("湿度", "％", (decimal)(1000 * 0.1), (decimal)(0 * 0.1), 0),
 					new ValueProperty("温度", "℃", (decimal)(850 * 0.1), (decimal)(-400 * 0.1), 1)
 				}
 			);
