@@ -25,6 +25,19 @@ namespace Tests
 			}
 		}
 
+		/// <summary>A reader whose device goes away is reported, and connected again when it comes back.</summary>
+		static void Reconnects(READER_PRODUCT product, string device, string tag, string deviceAgain, string tagAgain)
+		{
+			using (ReaderRun run = new ReaderRun(product, ipAddress: "127.0.0.1"))
+			{
+				using (new Device(device))
+					run.ExpectTags(tag);
+				run.Next(TagEventArgs.EventType.DISCONNECTED);
+				using (new Device(deviceAgain))
+					run.ExpectTags(tagAgain);
+			}
+		}
+
 		[Fact]
 		public void AlienSmartReader()
 		{
@@ -65,15 +78,7 @@ namespace Tests
 		public void SickRfu630()
 		{
 			Run(READER_PRODUCT.RFU630, "rfu630 --tcp 2111 --tcp 2112 " + Tag1 + ":1 " + Tag2 + ":3", false, "127.0.0.1", 0, Tag1 + ":1", Tag2 + ":3");
-			// A reader that drops its links and comes back is connected again.
-			using (ReaderRun run = new ReaderRun(READER_PRODUCT.RFU630, ipAddress: "127.0.0.1"))
-			{
-				using (new Device("rfu630 --tcp 2111 --tcp 2112 " + Tag1 + ":1"))
-					run.ExpectTags(Tag1 + ":1");
-				run.Next(TagEventArgs.EventType.DISCONNECTED);
-				using (new Device("rfu630 --tcp 2111 --tcp 2112 " + Tag2 + ":3"))
-					run.ExpectTags(Tag2 + ":3");
-			}
+			Reconnects(READER_PRODUCT.RFU630, "rfu630 --tcp 2111 --tcp 2112 " + Tag1 + ":1", Tag1 + ":1", "rfu630 --tcp 2111 --tcp 2112 " + Tag2 + ":3", Tag2 + ":3");
 		}
 
 		[Fact]
@@ -106,6 +111,7 @@ namespace Tests
 		public void PanasonicUhf()
 		{
 			Run(READER_PRODUCT.U1600, "line --tcp 3000 " + Tag1 + ",1 " + Tag2 + ",2", false, "127.0.0.1", 0, Tag1 + ":1", Tag2 + ":2");
+			Reconnects(READER_PRODUCT.U1600, "line --tcp 3000 " + Tag1 + ",1", Tag1 + ":1", "line --tcp 3000 " + Tag2 + ",2", Tag2 + ":2");
 		}
 
 		[Fact]
@@ -118,15 +124,7 @@ namespace Tests
 		public void ImpinjRevolution()
 		{
 			Run(READER_PRODUCT.REVOLUTION, "line --tcp 5084 " + Tag1 + ",1,-50 " + Tag2 + ",2,-60", false, "127.0.0.1", 0, Tag1 + ":1", Tag2 + ":2");
-			// A reader whose link drops is reported and connected again.
-			using (ReaderRun run = new ReaderRun(READER_PRODUCT.REVOLUTION, ipAddress: "127.0.0.1"))
-			{
-				using (new Device("line --tcp 5084 " + Tag1 + ",1,-50"))
-					run.ExpectTags(Tag1 + ":1");
-				run.Next(TagEventArgs.EventType.DISCONNECTED);
-				using (new Device("line --tcp 5084 " + Tag2 + ",2,-60"))
-					run.ExpectTags(Tag2 + ":2");
-			}
+			Reconnects(READER_PRODUCT.REVOLUTION, "line --tcp 5084 " + Tag1 + ",1,-50", Tag1 + ":1", "line --tcp 5084 " + Tag2 + ",2,-60", Tag2 + ":2");
 		}
 
 		[Fact]

@@ -14,6 +14,9 @@ namespace ReaderLibrary
 
 		bool _connected = false;
 
+		// The power that liveCheck sends, worked out from the parameters in Start.
+		float _power;
+
 		Thread _liveCheckThread;
 		volatile bool _liveThreadStop;
 
@@ -50,14 +53,14 @@ namespace ReaderLibrary
 			_param = param;
 
 			// Power is scaled by 3 and clamped to 5..30; Power 4 becomes 12. The caller's
-			// parameter object is changed in place.
-			_param.Power *= 3;
+			// parameter keeps its value, so a later Start scales it the same way.
+			_power = _param.Power * 3;
 
-			if (_param.Power < 5)
-				_param.Power = 5;
+			if (_power < 5)
+				_power = 5;
 
-			if (_param.Power > 30)
-				_param.Power = 30;
+			if (_power > 30)
+				_power = 30;
 
 			if (_param.SpeedFilter == null || _param.SpeedFilter.Length == 0)
 				_param.SpeedFilter = "0";
@@ -88,26 +91,27 @@ namespace ReaderLibrary
 			}
 			_liveCheckThread = null;
 
-			if (!_connected)
-				return;
-
-			// A fresh session resets auto mode so the reader stops sending notifications after
-			// this driver stops.
-			nsAlienRFID2.clsReader r = new nsAlienRFID2.clsReader(_param.IPAddress, 23);
-			r.ComTimeOutInterval = 3000;
-			r.Connect();
-			if (r.IsConnected)
+			if (_connected)
 			{
-				if (r.Login("alien", "password"))
-					r.AutoModeReset();
+				// A fresh session resets auto mode so the reader stops sending notifications after
+				// this driver stops.
+				nsAlienRFID2.clsReader r = new nsAlienRFID2.clsReader(_param.IPAddress, 23);
+				r.ComTimeOutInterval = 3000;
+				r.Connect();
+				if (r.IsConnected)
+				{
+					if (r.Login("alien", "password"))
+						r.AutoModeReset();
+				}
+				r.Disconnect();
+
+				_connected = false;
+
+				_eventMan.Raise(new TagEventArgs(TagEventArgs.EventType.DISCONNECTED, "", _param.ReaderNumber, 0));
 			}
-			r.Disconnect();
 
-			_connected = false;
-
+			// The listener and the event thread that Start began stop even if no reader connected.
 			_alienServer.StopListening();
-
-			_eventMan.Raise(new TagEventArgs(TagEventArgs.EventType.DISCONNECTED, "", _param.ReaderNumber, 0));
 			_eventMan.Stop();
 		}
 
@@ -178,9 +182,9 @@ namespace ReaderLibrary
 								r.NotifyTrigger = "Change";
 								r.NotifyTime = "0";
 								r.NotifyMode = "ON";
-								// Attenuation is given in tenths of a dB below 30, e.g. Power 24
+								// Attenuation is given in tenths of a dB below 30, e.g. power 24
 								// gives (30-24)*10 = 60.
-								r.RFAttenuation = (int)((30 - _param.Power) * 10);
+								r.RFAttenuation = (int)((30 - _power) * 10);
 								r.ClearTagList();
 								r.AutoMode = "ON";
 
@@ -205,56 +209,60 @@ namespace ReaderLibrary
 		}
 
 		/// <summary>
-		/// Synchronized so two notification messages never update the tag list at the same time.
+		/// Synchronized so two notification messages never update the tag list at the same time;
+		/// the list is changed under _lock, which Clear and liveCheck also take.
 		/// </summary>
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
 		private void _alienServer_ServerMessageReceived(string msg)
 		{
-			// 들어온 key값을 모두 false
-			var mkeyList = new List<string>(_tagList.Keys);
-
-			// Every known tag is marked unseen; tags absent from this message stay false and are
-			// reported lost below.
-			foreach (string k in mkeyList)
-			{
-				_tagList[k] = false;
-			}
-
-			foreach (string tagLine in msg.Split('\n'))
-			{
-				// Only lines starting with Tag: carry an EPC; the EPC is the first comma field
-				// with spaces removed.
-				if (tagLine.Length > 4 && tagLine.Substring(0, 4).Equals("Tag:"))
-				{
-					string epc = tagLine.Split(',')[0].Replace("Tag:", "").Replace(" ", "");
-
-					if (_tagList.ContainsKey(epc))
-					{
-						_tagList[epc] = true;
-					}
-					else
-					{
-						_tagList.Add(epc, true);
-						_eventMan.Raise(new TagEventArgs(TagEventArgs.EventType.FINDTAG, epc, _param.ReaderNumber, 0));
-					}
-				}
-			}
-
 			lock (_lock)
 			{
-				// false인 key제거
-				var flaseList = new List<string>();
+				// 들어온 key값을 모두 false
+				var mkeyList = new List<string>(_tagList.Keys);
 
-				foreach (string k in _tagList.Keys)
+				// Every known tag is marked unseen; tags absent from this message stay false and are
+				// reported lost below.
+				foreach (string k in mkeyList)
 				{
-					if (_tagList[k] == false)
-						flaseList.Add(k);
+					_tagList[k] = false;
 				}
 
-				foreach (string k in flaseList)
+				foreach (string tagLine in msg.Split('\n'))
 				{
-					_tagList.Remove(k);
-					_eventMan.Raise(new TagEventArgs(TagEventArgs.EventType.LOSTTAG, k, _param.ReaderNumber, 0));
+					// Only lines starting with Tag: carry an EPC; the EPC is the first comma field
+					// with spaces removed.
+					if (tagLine.Length > 4 && tagLine.Substring(0, 4).Equals("Tag:"))
+					{
+						string epc = tagLine.Split(',')[0].Replace("Tag:", "").Replace(" ", "");
+
+						if (_tagList.ContainsKey(epc))
+						{
+							_tagList[epc] = true;
+						}
+						else
+						{
+							_tagList.Add(epc, true);
+							_eventMan.Raise(new TagEventArgs(TagEventArgs.EventType.FINDTAG, epc, _param.ReaderNumber, 0));
+						}
+					}
+				}
+
+				lock (_lock)
+				{
+					// false인 key제거
+					var flaseList = new List<string>();
+
+					foreach (string k in _tagList.Keys)
+					{
+						if (_tagList[k] == false)
+							flaseList.Add(k);
+					}
+
+					foreach (string k in flaseList)
+					{
+						_tagList.Remove(k);
+						_eventMan.Raise(new TagEventArgs(TagEventArgs.EventType.LOSTTAG, k, _param.ReaderNumber, 0));
+					}
 				}
 			}
 		}

@@ -145,29 +145,36 @@ namespace ReaderLibrary
 
         private void _com_DataReceived(object sender, SerialDataReceivedEventArgs e)
         {
-            if (_com == null || _com.IsOpen == false)
-                return;
-            string line = null;
-            // ReadLine waits up to ReadTimeout (500 ms) for "\n"; a partial line times out, the
-            // exception is swallowed, and the loop retries while bytes remain.
-            while (_com.BytesToRead > 0)
+            try
             {
-                try
+                if (_com == null || _com.IsOpen == false)
+                    return;
+                string line = null;
+                // ReadLine waits up to ReadTimeout (500 ms) for "\n"; a partial line times out, the
+                // exception is swallowed, and the loop retries while bytes remain.
+                while (_com.BytesToRead > 0)
                 {
-                    lock (_lock)
+                    try
                     {
-                        // Reads under _lock so liveCheck cannot close or replace the port
-                        // mid-read.
-                        line = _com.ReadLine();
+                        lock (_lock)
+                        {
+                            // Reads under _lock so liveCheck cannot close or replace the port
+                            // mid-read.
+                            line = _com.ReadLine();
+                        }
+                        if (line.Length > 0)
+                        {
+                            _eventMan.Raise(new TagEventArgs(TagEventArgs.EventType.FINDTAG, line, _param.ReaderNumber, 0));
+                        }
                     }
-                    if (line.Length > 0)
+                    catch (Exception)
                     {
-                        _eventMan.Raise(new TagEventArgs(TagEventArgs.EventType.FINDTAG, line, _param.ReaderNumber, 0));
                     }
                 }
-                catch (Exception)
-                {
-                }
+            }
+            catch (Exception)
+            {
+                // liveCheck closed and nulled the port while it was being read.
             }
         }
     }

@@ -190,41 +190,48 @@ namespace ReaderLibrary
 
 		void _com_DataReceived(object sender, SerialDataReceivedEventArgs e)
 		{
-			if (_com == null || _com.IsOpen == false)
+			try
 			{
-				return;
-			}
-			// Reads only while more than 3 bytes are waiting. Shorter leftovers stay buffered
-			// until more data arrives.
-			while (_com.IsOpen && _com.BytesToRead > 3)
-			{
-				try
+				if (_com == null || _com.IsOpen == false)
 				{
-					string str;
-					lock(_lock)
+					return;
+				}
+				// Reads only while more than 3 bytes are waiting. Shorter leftovers stay buffered
+				// until more data arrives.
+				while (_com.IsOpen && _com.BytesToRead > 3)
+				{
+					try
 					{
-						str = _com.ReadLine();
-					}
-					var strArray = str.ToCharArray();
-					var i = 0;
-					for (; i < strArray.Length; ++i )
-		            {
-						// Skips leading characters that are not printable ASCII, and also '@' and
-						// '?', before reporting the text.
-						if ('!' <= strArray[i] && strArray[i] <= '~' && strArray[i] != '@' && strArray[i] != '?')
+						string str;
+						lock(_lock)
 						{
-							break;
+							str = _com.ReadLine();
 						}
-		            }
-					str = str.Substring(i).Replace("\r", "");
-					if (str.Length > 0)
+						var strArray = str.ToCharArray();
+						var i = 0;
+						for (; i < strArray.Length; ++i )
+			            {
+							// Skips leading characters that are not printable ASCII, and also '@' and
+							// '?', before reporting the text.
+							if ('!' <= strArray[i] && strArray[i] <= '~' && strArray[i] != '@' && strArray[i] != '?')
+							{
+								break;
+							}
+			            }
+						str = str.Substring(i).Replace("\r", "");
+						if (str.Length > 0)
+						{
+							OnFindTag(str);
+						}
+					}
+					catch
 					{
-						OnFindTag(str);
 					}
 				}
-				catch
-				{
-				}
+			}
+			catch (Exception)
+			{
+				// The watch thread or Stop closed and nulled the port while it was being read.
 			}
 		}
 	}

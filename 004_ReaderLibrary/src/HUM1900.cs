@@ -184,7 +184,8 @@ namespace ReaderLibrary
 					{
 					}
 				}
-				if (_com.IsOpen == false)
+				// A failed opening write has already dropped the port (SendData).
+				if (_com != null && _com.IsOpen == false)
 				{
 					_com.Close();
 					_com.Dispose();

@@ -133,10 +133,13 @@ namespace ReaderLibrary
                         nbyte = 0;
                     }
                     // End of stream, or a read exception such as the 10 s ReadTimeout on a silent
-                    // link, clears both fields. That ends this thread and lets liveCheck
-                    // reconnect.
+                    // link, closes the client and clears both fields. That ends this thread and
+                    // lets liveCheck reconnect.
                     if (nbyte == 0)
                     {
+                        TcpClient client = _client;
+                        if (client != null)
+                            client.Close();
                         _client = null;
                         _ns = null;
                         OnDisconnected();

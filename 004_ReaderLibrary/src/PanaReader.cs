@@ -239,6 +239,13 @@ namespace ReaderLibrary
                     // instead of waiting for a callback that may never arrive.
                     if (ret != 0)
                     {
+                        // 接続が切れていたら切断を通知し、次の周回で再接続する
+                        if (ret == (int)ErrorCode.U_ERR_DISCONNECTED || ret == (int)ErrorCode.U_ERR_SEND || ret == (int)ErrorCode.U_ERR_RECV)
+                        {
+                            RWControlWrapper.RW_DisConnect(mConID);
+                            _connected = false;
+                            _eventMan.Raise(new TagEventArgs(TagEventArgs.EventType.DISCONNECTED, "", this._param.ReaderNumber, 0));
+                        }
                         // トリガーOFF時
                         // スリープタイムを追加
                         Thread.Sleep(500);
@@ -380,6 +387,9 @@ namespace ReaderLibrary
         /// </summary>
         public void Dispose()
         {
+            // ポーリング中なら停止してから開放する
+            Stop();
+            _pollingEvent.Close();
             RWControlWrapper.RW_LibUnInitialize();
         }
 

@@ -119,15 +119,25 @@ namespace ReaderLibrary
                             byte[] commandLineBuffer = new byte[5];
                             OnConnected();
 
-                            commandLineBuffer[0] = 0x01;
-                            Array.Copy(Encoding.ASCII.GetBytes("A01"), 0, commandLineBuffer, 1, 3);
-                            commandLineBuffer[4] = 0x0D;
-                            _com.Write(commandLineBuffer, 0, 5);
+                            try
+                            {
+                                commandLineBuffer[0] = 0x01;
+                                Array.Copy(Encoding.ASCII.GetBytes("A01"), 0, commandLineBuffer, 1, 3);
+                                commandLineBuffer[4] = 0x0D;
+                                _com.Write(commandLineBuffer, 0, 5);
 
-                            commandLineBuffer[0] = 0x01;
-                            Array.Copy(Encoding.ASCII.GetBytes("B97"), 0, commandLineBuffer, 1, 3);
-                            commandLineBuffer[4] = 0x0D;
-                            _com.Write(commandLineBuffer, 0, 5);
+                                commandLineBuffer[0] = 0x01;
+                                Array.Copy(Encoding.ASCII.GetBytes("B97"), 0, commandLineBuffer, 1, 3);
+                                commandLineBuffer[4] = 0x0D;
+                                _com.Write(commandLineBuffer, 0, 5);
+                            }
+                            catch (Exception ex)
+                            {
+                                // A write that fails drops the port; the check below disposes it
+                                // and the next pass retries.
+                                WriteLog(ex.Message + ex.StackTrace);
+                                _com.Close();
+                            }
                         }
                     }
 
@@ -173,33 +183,40 @@ namespace ReaderLibrary
         {
             // A remainder of 3 bytes or fewer waits for the next DataReceived. ReadLine waits up
             // to the 500 ms ReadTimeout for the carriage return.
-            while (_com.BytesToRead > 3)
+            try
             {
-                try
+                while (_com.BytesToRead > 3)
                 {
-                    string line = _com.ReadLine();
-                    char[] buffer = line.ToCharArray();
-                    int cur = 0;
-                    for (; cur < buffer.Length; cur++)
+                    try
                     {
-                        // Skips leading characters until the first printable ASCII character other
-                        // than '@' and '?'. Space is skipped too, because it is below '!'.
-                        // Example: "@?AB12" gives "AB12".
-                        if ('!' <= buffer[cur] && buffer[cur] <= '~' && buffer[cur] != '@' && buffer[cur] != '?')
+                        string line = _com.ReadLine();
+                        char[] buffer = line.ToCharArray();
+                        int cur = 0;
+                        for (; cur < buffer.Length; cur++)
                         {
-                            break;
+                            // Skips leading characters until the first printable ASCII character other
+                            // than '@' and '?'. Space is skipped too, because it is below '!'.
+                            // Example: "@?AB12" gives "AB12".
+                            if ('!' <= buffer[cur] && buffer[cur] <= '~' && buffer[cur] != '@' && buffer[cur] != '?')
+                            {
+                                break;
+                            }
+                        }
+
+                        line = line.Substring(cur).Replace("\r", "");
+                        // A line that was all skipped characters ends up empty and is dropped, as are
+                        // the exact lines "A01" and "B".
+                        if (line.Length > 0 && !line.Equals("A01") && !line.Equals("B"))
+                        {
+                            OnFindTag(line);
                         }
                     }
-
-                    line = line.Substring(cur).Replace("\r", "");
-                    // A line that was all skipped characters ends up empty and is dropped, as are
-                    // the exact lines "A01" and "B".
-                    if (line.Length > 0 && !line.Equals("A01") && !line.Equals("B"))
-                    {
-                        OnFindTag(line);
-                    }
+                    catch (Exception ) { }
                 }
-                catch (Exception ) { }
+            }
+            catch (Exception)
+            {
+                // The poll thread closed and nulled the port while it was being read.
             }
         }
 

@@ -2,7 +2,7 @@
 // only the members that PanaReader.cs calls; the data types are the project's own, in RWManagerNET/. RW_Connect
 // reaches the device stand-in at the given server and port in line mode: EPC[,antenna]. Each tag read during an
 // inventory is reported through the registered procedure; the inventory finishes after the target count of tags,
-// and a closed link ends it with REP_RES_STOP.
+// and a closed link ends it with REP_RES_STOP, after which an inventory gives U_ERR_DISCONNECTED.
 using System;
 using System.Collections.Generic;
 using VendorSdk;
@@ -90,7 +90,7 @@ namespace RWManagerNET
 			Connection c;
 			lock (_connections)
 				if (!_connections.TryGetValue(conId, out c) || !c.Device.IsOpen)
-					return -1;
+					return (int)ErrorCode.U_ERR_DISCONNECTED;
 			c.End = endInf;
 			c.Count = 0;
 			c.Inventory = true;
