@@ -32,6 +32,19 @@ namespace Tests
 			}
 		}
 
+		/// <summary>The tag found; stopped and started again, the reader sets the device up anew (Connected).</summary>
+		static void Restarts(READER_PRODUCT product, int com, string device, string tag)
+		{
+			using (Serial(com, device))
+			using (ReaderRun run = new ReaderRun(product, comPort: com))
+			{
+				run.ExpectTags(tag);
+				run.Restart();
+				run.SkipTo(TagEventArgs.EventType.DISCONNECTED);
+				run.Next(TagEventArgs.EventType.CONNECTED);
+			}
+		}
+
 		[Theory]
 		[InlineData(READER_PRODUCT.JT250, 31, "LF")]
 		[InlineData(READER_PRODUCT.JT7720, 32, "LF")]
@@ -75,30 +88,14 @@ namespace Tests
 		public void Asi4300()
 		{
 			Run(READER_PRODUCT.ASI4300, 42, "asi 0102030405060708 1112131415161718", "0102030405060708", "1112131415161718");
-			// Stopped and started again, it sets the reader up anew.
-			using (Serial(42, "asi 0102030405060708"))
-			using (ReaderRun run = new ReaderRun(READER_PRODUCT.ASI4300, comPort: 42))
-			{
-				run.ExpectTags("0102030405060708");
-				run.Restart();
-				run.SkipTo(TagEventArgs.EventType.DISCONNECTED);
-				run.Next(TagEventArgs.EventType.CONNECTED);
-			}
+			Restarts(READER_PRODUCT.ASI4300, 42, "asi 0102030405060708", "0102030405060708");
 		}
 
 		[Fact]
 		public void TakayaTr3()
 		{
 			Run(READER_PRODUCT.TR3, 43, "tr3 0102030405060708 1112131415161718", "0102030405060708", "1112131415161718");
-			// Stopped and started again, it sends the start command anew.
-			using (Serial(43, "tr3 0102030405060708"))
-			using (ReaderRun run = new ReaderRun(READER_PRODUCT.TR3, comPort: 43))
-			{
-				run.ExpectTags("0102030405060708");
-				run.Restart();
-				run.SkipTo(TagEventArgs.EventType.DISCONNECTED);
-				run.Next(TagEventArgs.EventType.CONNECTED);
-			}
+			Restarts(READER_PRODUCT.TR3, 43, "tr3 0102030405060708", "0102030405060708");
 		}
 
 		[Fact]
