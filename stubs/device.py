@@ -48,6 +48,12 @@ class Link:
         else:
             os.write(self.fd, data)
 
+    def write_split(self, data):
+        """Writes data in two TCP segments, as a busy network may deliver it."""
+        self.write(data[:20])
+        time.sleep(0.2)
+        self.write(data[20:])
+
     def until(self, marker, timeout=30):
         """Reads until marker; returns what came before it, or None."""
         end = None if timeout is None else time.time() + timeout
@@ -191,10 +197,7 @@ def magellan(link, tags, args):
         return
     time.sleep(args.delay)
     for t in tags:
-        line = ('Info,Reply: SpecificID %s, Ant 1\n' % tag_fields(t)[0][:8]).encode()
-        link.write(line[:20])
-        time.sleep(0.2)
-        link.write(line[20:])
+        link.write_split(('Info,Reply: SpecificID %s, Ant 1\n' % tag_fields(t)[0][:8]).encode())
     link.drain()
 
 
@@ -241,10 +244,7 @@ def v780(link, tags, args):
         words = len(code) // 2
         records += bytes(2) + bytes([words << 3, 0]) + code.ljust(62, b'\0') + struct.pack('<h', rssi)
     payload = bytes([0x64]) + bytes(3) + bytes([len(tags)]) + records
-    reply = struct.pack('>HHH', transaction, 0, len(payload) + 1) + b'\x01' + payload
-    link.write(reply[:20])   # in two TCP segments, as a busy network may deliver it
-    time.sleep(0.2)
-    link.write(reply[20:])
+    link.write_split(struct.pack('>HHH', transaction, 0, len(payload) + 1) + b'\x01' + payload)
     link.drain()
 
 
@@ -311,7 +311,7 @@ def tr3(link, tags, args):
         request = link.frame(timeout=None)
         if not request:
             return
-        if b'\x4e' not in request:
+        if request[2:3] != b'\x4e':
             continue
         link.write(asi_frame(b'\x00\x30\x00'))
         if sent:

@@ -100,13 +100,7 @@ namespace ZENNOLIO.Data
 						row.ObjectCode = objectRow.ObjectCode;
 						row.ObjectType = objectRow.Type;
 						row.Key1 = objectRow.Key1;
-						row.DisplayInfo =
-							HandyProcedure.DisplayFormatter.Format(
-										(ObjectType)objectRow.Type, tagID,
-										objectRow.Key1, objectRow.IsKey2Null() ? "" : objectRow.Key2,
-										objectRow.IsKey3Null() ? "" : objectRow.Key3,
-										objectRow.IsKey4Null() ? "" : objectRow.Key4,
-										objectRow.IsKey5Null() ? "" : objectRow.Key5);
+						row.DisplayInfo = DisplayInfo(objectRow, tagID);
 						
 						if (!objectRow.IsKey2Null())
 							row.Key2 = objectRow.Key2;
@@ -133,13 +127,7 @@ namespace ZENNOLIO.Data
 						row.ObjectCode = objectRow.ObjectCode;
 						row.ObjectType = objectRow.Type;
 						row.Key1 = objectRow.Key1;
-						row.DisplayInfo =
-							HandyProcedure.DisplayFormatter.Format(
-										(ObjectType)objectRow.Type, tagID,
-										objectRow.Key1, objectRow.IsKey2Null() ? "" : objectRow.Key2,
-										objectRow.IsKey3Null() ? "" : objectRow.Key3,
-										objectRow.IsKey4Null() ? "" : objectRow.Key4,
-										objectRow.IsKey5Null() ? "" : objectRow.Key5);
+						row.DisplayInfo = DisplayInfo(objectRow, tagID);
 						if (!objectRow.IsKey2Null())
 							row.Key2 = objectRow.Key2;
 
@@ -257,13 +245,7 @@ namespace ZENNOLIO.Data
 			handyObject.ObjectCode = objectRow.ObjectCode;	// 物件代碼 獲得物件代碼
 			handyObject.TagID = tagID;						// 標籤   獲得標籤
 			handyObject.Key1 = objectRow.Key1;				// 材料代碼 獲得key1
-			handyObject.DisplayInfo =						// 顯示資訊
-				HandyProcedure.DisplayFormatter.Format(		// 顯示格式
-										(ObjectType)objectRow.Type, tagID,	//物件類型 標籤
-										objectRow.Key1, objectRow.IsKey2Null() ? "" : objectRow.Key2,
-										objectRow.IsKey3Null() ? "" : objectRow.Key3,
-										objectRow.IsKey4Null() ? "" : objectRow.Key4,
-										objectRow.IsKey5Null() ? "" : objectRow.Key5);
+			handyObject.DisplayInfo = DisplayInfo(objectRow, tagID);	// 顯示資訊
 			if (!objectRow.IsKey2Null())
 				handyObject.Key2 = objectRow.Key2;
 
@@ -281,6 +263,19 @@ namespace ZENNOLIO.Data
 
 			handyObject.Status = (int)status;				// 狀態就是status
 			objectList.AddOBJECTLISTRow(handyObject);		// 加入物件清單
+		}
+
+		/// <summary>
+		/// The display text of a result row; optional keys that are null show as empty.
+		/// </summary>
+		private static string DisplayInfo(MANICADataset.OBJECTRow objectRow, string tagID)
+		{
+			return HandyProcedure.DisplayFormatter.Format(		// 顯示格式
+									(ObjectType)objectRow.Type, tagID,	//物件類型 標籤
+									objectRow.Key1, objectRow.IsKey2Null() ? "" : objectRow.Key2,
+									objectRow.IsKey3Null() ? "" : objectRow.Key3,
+									objectRow.IsKey4Null() ? "" : objectRow.Key4,
+									objectRow.IsKey5Null() ? "" : objectRow.Key5);
 		}
 
 		// 顯示資訊格式

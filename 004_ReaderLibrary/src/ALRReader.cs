@@ -247,22 +247,19 @@ namespace ReaderLibrary
 					}
 				}
 
-				lock (_lock)
+				// false인 key제거
+				var flaseList = new List<string>();
+
+				foreach (string k in _tagList.Keys)
 				{
-					// false인 key제거
-					var flaseList = new List<string>();
+					if (_tagList[k] == false)
+						flaseList.Add(k);
+				}
 
-					foreach (string k in _tagList.Keys)
-					{
-						if (_tagList[k] == false)
-							flaseList.Add(k);
-					}
-
-					foreach (string k in flaseList)
-					{
-						_tagList.Remove(k);
-						_eventMan.Raise(new TagEventArgs(TagEventArgs.EventType.LOSTTAG, k, _param.ReaderNumber, 0));
-					}
+				foreach (string k in flaseList)
+				{
+					_tagList.Remove(k);
+					_eventMan.Raise(new TagEventArgs(TagEventArgs.EventType.LOSTTAG, k, _param.ReaderNumber, 0));
 				}
 			}
 		}

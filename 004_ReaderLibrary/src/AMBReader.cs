@@ -197,19 +197,14 @@ namespace ReaderLibrary
                 {
                     try
                     {
-                        string read;
-                        // The live-check thread shares this lock, so a read cannot overlap a port
-                        // rebuild.
-                        lock (_lock)
-                        {
-                            read = _com.ReadLine();
-                        }
+                        string read = _com.ReadLine();
                         // Only lines exactly 25 characters long count as tag reports. The ID is
                         // characters 5 to 10; its time is kept until liveCheck reports it lost.
                         if (read.Length == 25)
                         {
-                            _eventMan.Raise(new TagEventArgs(TagEventArgs.EventType.FINDTAG, read.Substring(5, 6), _param.ReaderNumber,0));
-                            _tagList[read.Substring(5, 6)] = Environment.TickCount;
+                            string id = read.Substring(5, 6);
+                            _eventMan.Raise(new TagEventArgs(TagEventArgs.EventType.FINDTAG, id, _param.ReaderNumber,0));
+                            _tagList[id] = Environment.TickCount;
                         }
                     }
                     catch (Exception)

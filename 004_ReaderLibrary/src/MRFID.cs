@@ -25,7 +25,6 @@ namespace ReaderLibrary
         List<byte> _receiveData = new List<byte>();
         int _packetNo = 0;
         object _lock = new object();
-        object _receiveLock = new object();
         Hashtable _tagList = new Hashtable();
         volatile bool _poolingOK = false;
 
@@ -339,35 +338,32 @@ namespace ReaderLibrary
                                                 split[split.Length - 1] = split[split.Length - 1].Substring(4);   // tagid01=3881340A070001010004B75C
                                             string tagId = split[split.Length - 1];
 
-                                            lock (_lock)
+                                            // A tag already seen only refreshes its timestamp.
+                                            // liveCheck reports it lost once it has gone unseen
+                                            // for more than 3000 ms.
+                                            if (_tagList.ContainsKey(tagId))
                                             {
-                                                // A tag already seen only refreshes its timestamp.
-                                                // liveCheck reports it lost once it has gone unseen
-                                                // for more than 3000 ms.
-                                                if (_tagList.ContainsKey(tagId))
-                                                {
-                                                    _tagList[tagId] = Environment.TickCount;
-                                                }
-                                                else
-                                                {
-                                                    // A new tag sounds the buzzer. _buzzOn stays set
-                                                    // until the reader replies to command 0x60, and
-                                                    // liveCheck keeps running until then even after
-                                                    // Stop.
-                                                    _buzzOn = true;
-                                                    _sendData.Clear();
-                                                    _sendData.Add(0x60);
-                                                    _sendData.Add(0);
-                                                    _sendData.Add(0x01);            // 1sec buzzer
-                                                    SendData(true);
+                                                _tagList[tagId] = Environment.TickCount;
+                                            }
+                                            else
+                                            {
+                                                // A new tag sounds the buzzer. _buzzOn stays set
+                                                // until the reader replies to command 0x60, and
+                                                // liveCheck keeps running until then even after
+                                                // Stop.
+                                                _buzzOn = true;
+                                                _sendData.Clear();
+                                                _sendData.Add(0x60);
+                                                _sendData.Add(0);
+                                                _sendData.Add(0x01);            // 1sec buzzer
+                                                SendData(true);
 
-                                                    _tagList.Add(tagId, Environment.TickCount);
-                                                    _eventMan.Raise(new TagEventArgs(TagEventArgs.EventType.FINDTAG, tagId, _param.ReaderNumber, 0));
-                                                    _receiveData.Clear();
-                                                    // _poolingOK stays false here, so the next getid
-                                                    // poll waits for the buzzer reply to set it.
-                                                    continue;
-                                                }
+                                                _tagList.Add(tagId, Environment.TickCount);
+                                                _eventMan.Raise(new TagEventArgs(TagEventArgs.EventType.FINDTAG, tagId, _param.ReaderNumber, 0));
+                                                _receiveData.Clear();
+                                                // _poolingOK stays false here, so the next getid
+                                                // poll waits for the buzzer reply to set it.
+                                                continue;
                                             }
                                         }
                                         _receiveData.Clear();
