@@ -157,18 +157,20 @@ namespace Tests
 			listBack.DeserializeResult(list.SerializeResult());
 			Assert.Equal(new[] { "Reader 1", "R2" }, listBack.ClientList.ToArray());
 
-			// SEARCH_RESULT: two results with a space and a line break read back as two.
+			// SEARCH_RESULT: three results, with a space, an empty one and a line break, read back as three.
 			SEARCH_RESULT sr = new SEARCH_RESULT();
 			sr.SearchNumber = 5;
 			sr.Result = new System.Collections.Specialized.StringCollection();
 			sr.Result.Add("a b");
+			sr.Result.Add("");
 			sr.Result.Add("c\r\nd");
 			SEARCH_RESULT srBack = new SEARCH_RESULT();
 			srBack.Deserialize(sr.Serialize());
 			Assert.Equal(5, srBack.SearchNumber);
-			Assert.Equal(2, srBack.Result.Count);
+			Assert.Equal(3, srBack.Result.Count);
 			Assert.Equal("a b", srBack.Result[0]);
-			Assert.Equal("c\r\nd", srBack.Result[1]);
+			Assert.Equal("", srBack.Result[1]);
+			Assert.Equal("c\r\nd", srBack.Result[2]);
 		}
 	}
 }

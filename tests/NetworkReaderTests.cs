@@ -137,6 +137,14 @@ namespace Tests
 		public void Alpha312()
 		{
 			Run(READER_PRODUCT.A312, "line --tcp 20058 --repeat 1 " + Tag1 + ",1,-50 " + Tag2 + ",2,-60", false, "127.0.0.1", 0, Tag1 + ":1", Tag2 + ":2");
+			// Stop closes the link to the reader: the stand-in, which ends with its first connection, exits.
+			using (Device standIn = new Device("line --tcp 20058 --once --repeat 1 " + Tag1 + ",1,-50"))
+			using (ReaderRun run = new ReaderRun(READER_PRODUCT.A312, ipAddress: "127.0.0.1"))
+			{
+				run.ExpectTags(Tag1 + ":1");
+				run.Reader.Stop();
+				Assert.True(standIn.Exits(10), "the link stayed open");
+			}
 		}
 	
 		[Fact]

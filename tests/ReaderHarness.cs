@@ -32,6 +32,12 @@ namespace Tests
 			Assert.Equal("ready", _process.StandardOutput.ReadLine());
 		}
 
+		/// <summary>Whether the stand-in ends within the given time (with --once: its connection was closed).</summary>
+		public bool Exits(int seconds)
+		{
+			return _process.WaitForExit(seconds * 1000);
+		}
+
 		public void Dispose()
 		{
 			if (!_process.HasExited)

@@ -59,10 +59,11 @@ namespace ZENNOLIO.Net
 			
 			Result = new System.Collections.Specialized.StringCollection();
 			string[] sep=new string[]{"|"};
-			foreach( string aData in Command[2].Replace(COLUMN_SEPARATOR , "|").Split(sep , StringSplitOptions.None))
+			string[] aData = Command[2].Replace(COLUMN_SEPARATOR , "|").Split(sep , StringSplitOptions.None);
+			// Serialize は各項目の後に区切りを付けるので、最後の区切りの後ろは項目ではない (空の項目は残る)
+			for( int i = 0 ; i < aData.Length - 1 ; i++ )
 			{
-				if(aData.Length > 0)
-					Result.Add(aData.Replace(CRLF_CODE , "\r\n").Replace(SPACE_CODE , " "));
+				Result.Add(aData[i].Replace(CRLF_CODE , "\r\n").Replace(SPACE_CODE , " "));
 			}
 		}
 	}

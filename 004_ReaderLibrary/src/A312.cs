@@ -140,6 +140,11 @@ namespace ReaderLibrary
 			}
 			_liveCheckThread = null;
 
+			// The link to the reader is closed here; Start connects again. The connect-state
+			// callback stays quiet, as DISCONNECTED is raised just below.
+			_connected = false;
+			_a312.Disconnect();
+
 			// DISCONNECTED is raised here even if the reader was never connected, unlike the
 			// connect-state callback.
 			_eventMan.Raise(new TagEventArgs(TagEventArgs.EventType.DISCONNECTED, "", _param.ReaderNumber, 0));

@@ -333,9 +333,10 @@ namespace ReaderLibrary
             }
             catch
             {
-                // A failed write drops the port; liveCheck opens it again and resends the setup,
-                // whose reply restarts polling.
+                // A failed write drops the port and the link; liveCheck opens it again and resends
+                // the setup, whose reply restarts polling.
                 _com.Close();
+                _connected = false;
             }
         }
 

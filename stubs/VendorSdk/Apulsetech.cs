@@ -94,6 +94,13 @@ namespace Apulsetech.Devices.Remote.A312
 			return true;
 		}
 
+		public void Disconnect()
+		{
+			if (Link != null)
+				Link.Close();
+			Raise(ConnectState.Disconnected);
+		}
+
 		private void Raise(ConnectState state)
 		{
 			_inventory = false;
