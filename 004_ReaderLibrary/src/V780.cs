@@ -255,10 +255,9 @@ namespace ReaderLibrary
                 // Data is treated as one message once it holds the length that its header gives
                 // (bytes 4-5 count the bytes after them); a message split across reads stays
                 // buffered until then.
-                byte[] buffered = async.ReceivedData.ToArray();
-                if (buffered.Length >= 6 && buffered.Length >= 6 + buffered[4] * 256 + buffered[5])
+                byte[] temp = async.ReceivedData.ToArray();
+                if (temp.Length >= 6 && temp.Length >= 6 + temp[4] * 256 + temp[5])
                 {
-                    byte[] temp = async.ReceivedData.ToArray();
                     async.ReceivedData.Close();
                     async.ReceivedData = new MemoryStream();
 
