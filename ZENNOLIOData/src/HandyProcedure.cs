@@ -19,7 +19,7 @@ namespace ZENNOLIO.Data
 			// 如果 resultDS 中有欄位表示有資料，則取出
 			if (resultDS.OBJECT.Rows.Count > 0)
 				// 物件 = 結果資訊.物件
-				objectRow = (MANICADataset.OBJECTRow)resultDS.OBJECT[0];
+				objectRow = resultDS.OBJECT[0];
 
 			// 是否已掃過這個 TagID
 			HandyDataset.TAGLISTRow handyTag = handyDS.TAGLIST.FindByTagID(tagID);	// 找到輸入的TagID
@@ -55,7 +55,7 @@ namespace ZENNOLIO.Data
 				// 無此型號，視為一新TAG
 				handyDefault = handyDS.OBJECTLIST.NewOBJECTLISTRow();
 
-				handyDefault.ObjectType = 0;				//物件類型預設為0
+				handyDefault.ObjectType = (int)ObjectType.None;	//物件類型預設為0
 				// -1 marks an object with no looked-up record; the first result row is used for
 				// everything else.
 				handyDefault.ObjectCode = -1;				//設備代碼
