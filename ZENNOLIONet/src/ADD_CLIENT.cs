@@ -102,8 +102,8 @@ namespace ZENNOLIO.Net
 			{
 				this.INParam.ClientID = int.Parse(this.Command[2]);
 			}
-			// An unreadable type falls back to enum value 0.
-			this.INParam.Type = (ZENNOLIO.Data.ClientType)0;
+			// An unreadable type falls back to Client.
+			this.INParam.Type = ZENNOLIO.Data.ClientType.Client;
 			if (MANICANet.IsInteger(this.Command[3]))
 			{
 				this.INParam.Type = (ZENNOLIO.Data.ClientType)int.Parse(this.Command[3]);

@@ -59,7 +59,7 @@ namespace ZENNOLIO.Net
 		/// <summary>遣り取りされるワーカソケット</summary>
 		private Socket _worker;
 		/// <summary>HELLO送信用のオブジェクト</summary>
-		private HELLO _HEY=new HELLO();
+		private HELLO _hello=new HELLO();
 		/// <summary>接続処理の返信受信用シグナル</summary>
 		private ManualResetEvent _functionDone=new ManualResetEvent(false);
 		/// <summary>ファンクションの戻り値</summary>
@@ -246,7 +246,7 @@ namespace ZENNOLIO.Net
 			}
 
 			_worker = new Socket(anIPEndPoint.AddressFamily , SocketType.Stream, ProtocolType.Tcp);
-			_HEY.Response="";
+			_hello.Response="";
 
 			try
 			{
@@ -265,16 +265,15 @@ namespace ZENNOLIO.Net
 						_worker.BeginReceive(_buffer , 0 , RECEIVE_SIZE , SocketFlags.None , new AsyncCallback(OnReceive) , null);
 					}
 					//HELLOメッセージを送信して返信がOKだった場合接続OK
-					_HEY.Name = name ;
-					_HEY.StoreName = storeName ;
+					_hello.Name = name ;
+					_hello.StoreName = storeName ;
 					
-					NetCommand netCommand=_HEY;
-					Function(netCommand);
+					Function(_hello);
 				}
 			}
 			catch{}
 
-			switch(_HEY.Response)
+			switch(_hello.Response)
 			{
 				case "":					//サーバから返信なし
 					ret=2;
@@ -675,7 +674,7 @@ namespace ZENNOLIO.Net
 			if(disposing)
 			{
 				this.Disconnect();
-				_HEY.Dispose();
+				_hello.Dispose();
 				_functionDone.Close();
 			}
 		}
