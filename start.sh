@@ -4,7 +4,7 @@
 # under Mono, from this folder (where a COM<n> link of the device stand-in is found).
 set -e
 cd "$(dirname "$0")"
-dotnet build 002_Collector/Collector.csproj -nologo -v q
+dotnet build Collector/Collector.csproj -nologo -v q
 if [ -z "${DISPLAY:-}" ]; then
   export DISPLAY=:${COLLECTOR_DISPLAY:-1}
   Xvfb "$DISPLAY" -screen 0 1280x900x24 >/dev/null 2>&1 &
@@ -15,4 +15,4 @@ fi
 export MONO_IOMAP=all
 export ALSA_CONFIG_PATH="$PWD/stubs/alsa/asound.conf"
 export LD_PRELOAD="$PWD/stubs/native/bin/libptyserial.so"
-exec mono 002_Collector/bin/Debug/net48/Collector.exe
+exec mono Collector/bin/Debug/net48/Collector.exe

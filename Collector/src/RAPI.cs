@@ -461,7 +461,7 @@ namespace Collector
             try
             {
                 int nOpenedFile;
-                uint FLow = 0;
+                uint FHigh = 0;
                 uint FSize = 0;
                 string sidoufRecord;
 
@@ -492,9 +492,9 @@ namespace Collector
                 }
 
                 // CeGetFileSize returns the low 32 bits of the size and writes the high 32 bits
-                // into the ref argument. Here FSize gets the low part and FLow the high part. For
+                // into the ref argument. Here FSize gets the low part and FHigh the high part. For
                 // a 1200-byte file this gives 1200 and 0.
-                FSize = RAPI.CeGetFileSize((IntPtr)nOpenedFile, ref FLow);
+                FSize = RAPI.CeGetFileSize((IntPtr)nOpenedFile, ref FHigh);
                 // An empty file has no flag byte to check and is rejected.
                 if (FSize == 0)
                 {
@@ -505,9 +505,9 @@ namespace Collector
 
                 // The buffer and the read length are the sum of both size parts, e.g. 1200 + 0 =
                 // 1200 bytes.
-                byte[] buff = new byte[FSize + FLow];
+                byte[] buff = new byte[FSize + FHigh];
                 int resultReadedSizeLowHigh;
-                if (CeReadFile(nOpenedFile, buff, (int)(FSize + FLow), out resultReadedSizeLowHigh, (int)IntPtr.Zero) == 0)
+                if (CeReadFile(nOpenedFile, buff, (int)(FSize + FHigh), out resultReadedSizeLowHigh, (int)IntPtr.Zero) == 0)
                 {
                     CeCloseHandle(nOpenedFile);
                     CeRapiUninit();
@@ -566,7 +566,7 @@ namespace Collector
             {
 
                 int nOpenedFile;
-                uint FLow = 0;
+                uint FHigh = 0;
                 uint FSize = 0;
 
                 info = new RAPI.RAPIINIT();
@@ -589,7 +589,7 @@ namespace Collector
                     return RAPIW_FILE_CANNOT_OPEN;
                 }
 
-                FSize = RAPI.CeGetFileSize((IntPtr)nOpenedFile, ref FLow);
+                FSize = RAPI.CeGetFileSize((IntPtr)nOpenedFile, ref FHigh);
                 // A zero-size file is reported as a size error here, while PdaApp_IsActive reports
                 // it as illegal data.
                 if (FSize == 0)
@@ -600,9 +600,9 @@ namespace Collector
                 }
 
                 // Read
-                byte[] buff = new byte[FSize + FLow];
+                byte[] buff = new byte[FSize + FHigh];
                 int resultReadedSizeLowHigh;
-                if (CeReadFile(nOpenedFile, buff, (int)(FSize + FLow), out resultReadedSizeLowHigh, (int)IntPtr.Zero) == 0)
+                if (CeReadFile(nOpenedFile, buff, (int)(FSize + FHigh), out resultReadedSizeLowHigh, (int)IntPtr.Zero) == 0)
                 {
                     CeCloseHandle(nOpenedFile);
                     CeRapiUninit();
@@ -691,8 +691,7 @@ namespace Collector
                     return RAPIW_FILE_CANNOT_OPEN;
                 }
 
-                // Here the naming matches: the return value is the low part and FHigh receives the
-                // high part.
+                // The return value is the low part and FHigh receives the high part.
                 FLow = RAPI.CeGetFileSize((IntPtr)nOpenedFile, ref FHigh);
                 if (FLow == 0)
                 {
@@ -827,7 +826,7 @@ namespace Collector
                 int nReturn = RAPI.RAPIW_GENERAL_ERROR;
 
                 int nOpenedFile;
-                uint FLow = 0;
+                uint FHigh = 0;
                 uint FSize = 0;
 
                 info = new RAPI.RAPIINIT();
@@ -865,7 +864,7 @@ namespace Collector
                                                           (int)RAPI.CreationDisposition.OPEN_EXISTING, (int)RAPI.FlagsAndAttributes.FILE_ATTRIBUTE_NORMAL, 0);
                     if (nOpenedFile != -1)
                     {
-                        FSize = CeGetFileSize((IntPtr)nOpenedFile, ref FLow);
+                        FSize = CeGetFileSize((IntPtr)nOpenedFile, ref FHigh);
                         // Empty files are skipped and left on the device.
                         if (FSize == 0)
                         {
@@ -874,9 +873,9 @@ namespace Collector
                         else
                         {
                             // 読み込み
-                            byte[] buff = new byte[FSize + FLow];
+                            byte[] buff = new byte[FSize + FHigh];
                             // nReturn is reused here only to receive the number of bytes read.
-                            if (RAPI.CeReadFile(nOpenedFile, buff, (int)(FSize + FLow), out nReturn, (int)(IntPtr.Zero)) == 0)
+                            if (RAPI.CeReadFile(nOpenedFile, buff, (int)(FSize + FHigh), out nReturn, (int)(IntPtr.Zero)) == 0)
                             {
                                 RAPI.CeCloseHandle(nOpenedFile);
                             }

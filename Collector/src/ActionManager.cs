@@ -626,7 +626,7 @@ namespace Collector
         {
             private readonly Queue requestQueue = new Queue();
             private readonly Object lockObject = new Object();
-            private const Int32 MAX_REQUEST = 2147483647;
+            private const Int32 MAX_REQUEST = Int32.MaxValue;
 
             public void putRequest(ActionItem request)
             {
