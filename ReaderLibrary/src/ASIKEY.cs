@@ -261,7 +261,7 @@ namespace ReaderLibrary
                     {
                         break;
                     }
-                    if (_receiveData.Count == 0 && rcData[0] != 0x02)
+                    if (_receiveData.Count == 0 && rcData[0] != STX)
                     {
                         continue;
                     }
@@ -274,7 +274,7 @@ namespace ReaderLibrary
                     {
                         continue;
                     }
-                    if (_receiveData[_receiveData.Count - 3] != 3)
+                    if (_receiveData[_receiveData.Count - 3] != ETX)
                     {
                         continue;
                     }
@@ -493,8 +493,8 @@ namespace ReaderLibrary
         void SendData()
         {
             _sendData.Insert(0, 0);
-            _sendData.Insert(0, 2);
-            _sendData.Add(3);
+            _sendData.Insert(0, STX);
+            _sendData.Add(ETX);
             MakeSum();
             _sendData.Add(13);
 
@@ -516,8 +516,8 @@ namespace ReaderLibrary
         void SendDataKey()
         {
             _sendData.Insert(0, 0x80);
-            _sendData.Insert(0, 2);
-            _sendData.Add(3);
+            _sendData.Insert(0, STX);
+            _sendData.Add(ETX);
             MakeSum();
             _sendData.Add(13);
 

@@ -26,7 +26,7 @@ namespace ReaderLibrary
         int _packetNo = 0;
         object _lock = new object();
         Hashtable _tagList = new Hashtable();
-        volatile bool _poolingOK = false;
+        volatile bool _pollingOK = false;
 
         System.Threading.Thread _liveCheckThread;
         volatile bool _liveThreadStop = false;
@@ -61,7 +61,7 @@ namespace ReaderLibrary
         public override void Stop()
         {
             if (_liveCheckThread == null) return;
-            _poolingOK = false;
+            _pollingOK = false;
             _liveThreadStop = true;
             // Join is capped at 5 s. The thread can outlive that wait while _buzzOn is set; it is
             // cleared then, so the thread ends instead of reopening the port closed below.
@@ -71,7 +71,7 @@ namespace ReaderLibrary
 
             if(IsConnected())
             {
-                _poolingOK = false;
+                _pollingOK = false;
 
                 lock (_lock)
                 {
@@ -86,7 +86,7 @@ namespace ReaderLibrary
 
                 // This wait ends when the receive handler sees the 0x51 reply, or after 5 s if the
                 // reader never replies.
-                for (int wait = 0; !_poolingOK && wait < 100; wait++)
+                for (int wait = 0; !_pollingOK && wait < 100; wait++)
                     System.Threading.Thread.Sleep(50);
             }
 
@@ -120,7 +120,7 @@ namespace ReaderLibrary
         void liveCheck()
         {
             // While a buzzer command is still waiting for its reply, the loop keeps running even
-            // after Stop, so _poolingOK can be restored.
+            // after Stop, so _pollingOK can be restored.
             while (!_liveThreadStop || _buzzOn)
             {
 
@@ -130,7 +130,7 @@ namespace ReaderLibrary
                     // disposed so the next pass starts fresh.
                     if (_com == null)
                     {
-                        _poolingOK = false;
+                        _pollingOK = false;
                         _com = new System.IO.Ports.SerialPort("COM" + _param.COMPort.ToString());    
                         _com.BaudRate = 57600;
                         _com.ReadTimeout = 500;
@@ -160,9 +160,9 @@ namespace ReaderLibrary
                         _com = null;
                     }
 
-                    if (_poolingOK)
+                    if (_pollingOK)
                     {
-                        _poolingOK = false;
+                        _pollingOK = false;
                         _sendData.Clear();
                         _sendData.AddRange(System.Text.Encoding.ASCII.GetBytes("RFI getid mode=S"));
                         SendData(false);
@@ -361,7 +361,7 @@ namespace ReaderLibrary
                                                 _tagList.Add(tagId, Environment.TickCount);
                                                 _eventMan.Raise(new TagEventArgs(TagEventArgs.EventType.FINDTAG, tagId, _param.ReaderNumber, 0));
                                                 _receiveData.Clear();
-                                                // _poolingOK stays false here, so the next getid
+                                                // _pollingOK stays false here, so the next getid
                                                 // poll waits for the buzzer reply to set it.
                                                 continue;
                                             }
@@ -369,7 +369,7 @@ namespace ReaderLibrary
                                         _receiveData.Clear();
                                         // Setting this lets liveCheck send the next getid poll;
                                         // only one poll is outstanding at a time.
-                                        _poolingOK = true;
+                                        _pollingOK = true;
                                     }
                                 }
                                 else if (_receiveData[2] == 0)
@@ -394,10 +394,10 @@ namespace ReaderLibrary
                                         else
                                         {
                                             if (debuf[0] == 0x51)
-                                                _poolingOK = true;
+                                                _pollingOK = true;
                                             else if (debuf[0] == 0x60)
                                             {
-                                                _poolingOK = true;
+                                                _pollingOK = true;
                                                 _buzzOn = false;
                                             }
                                             _receiveData.Clear();
@@ -416,10 +416,10 @@ namespace ReaderLibrary
         void SendACK()
         {
             _sendData.Clear();
-            _sendData.Add(0x7F);
-            _sendData.Add(0x80);
-            _sendData.Add(0x00);
-            _sendData.Add(0x70);
+            _sendData.Add(STX1);
+            _sendData.Add(STX2);
+            _sendData.Add(TYP_ACK1);
+            _sendData.Add(TYP_ACK2);
             // The ACK echoes the packet number of the received frame (header bytes 4-5) and
             // carries no payload.
             _sendData.Add(_receiveData[4]);

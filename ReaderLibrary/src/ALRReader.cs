@@ -248,15 +248,15 @@ namespace ReaderLibrary
 				}
 
 				// false인 key제거
-				var flaseList = new List<string>();
+				var falseList = new List<string>();
 
 				foreach (string k in _tagList.Keys)
 				{
 					if (_tagList[k] == false)
-						flaseList.Add(k);
+						falseList.Add(k);
 				}
 
-				foreach (string k in flaseList)
+				foreach (string k in falseList)
 				{
 					_tagList.Remove(k);
 					_eventMan.Raise(new TagEventArgs(TagEventArgs.EventType.LOSTTAG, k, _param.ReaderNumber, 0));

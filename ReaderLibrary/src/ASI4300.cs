@@ -219,7 +219,7 @@ namespace ReaderLibrary
                     }
                     // Bytes that arrive before an STX are dropped, which resynchronises after
                     // noise.
-                    if (_receiveData.Count == 0 && rcData[0] != 0x02)
+                    if (_receiveData.Count == 0 && rcData[0] != STX)
                     {
                         continue;
                     }
@@ -236,7 +236,7 @@ namespace ReaderLibrary
                     }
                     // When the 13 is a data byte rather than the terminator, accumulation simply
                     // continues.
-                    if (_receiveData[_receiveData.Count - 3] != 3)
+                    if (_receiveData[_receiveData.Count - 3] != ETX)
                     {
                         continue;
                     }
@@ -321,8 +321,8 @@ namespace ReaderLibrary
         void SendData()
         {
             _sendData.Insert(0, 0);
-            _sendData.Insert(0, 2);
-            _sendData.Add(3);
+            _sendData.Insert(0, STX);
+            _sendData.Add(ETX);
             MakeSum();
             _sendData.Add(13);
             byte[] s = _sendData.ToArray();
