@@ -394,7 +394,8 @@ def mrfid_frame(kind, payload):
 
 
 def mrfid(link, tags, args):
-    """NEC multi reader: 7F 80 frames; answers the system and RFI commands, each getid with the next tag."""
+    """NEC multi reader: 7F 80 frames; answers the system and RFI commands, each getid with the next tag,
+    then a short NG answer (22 bytes or fewer, which the driver does not read as a tag)."""
     pending = list(tags)
     while True:
         while len(link.buffer) < 8 or len(link.buffer) < 8 + (struct.unpack('<H', link.buffer[6:8])[0] + 2 if link.buffer[6:8] != b'\0\0' else 0):
@@ -413,7 +414,7 @@ def mrfid(link, tags, args):
             if pending:
                 link.write(mrfid_frame(b'\x00\xC0', b'RFI getid mode=S result=OK id=' + tag_fields(pending.pop(0))[0].encode()))
             else:
-                link.write(mrfid_frame(b'\x00\xC0', b'RFI getid mode=S result=NG'))
+                link.write(mrfid_frame(b'\x00\xC0', b'RFI getid result=NG'))
                 time.sleep(0.5)
         elif kind == b'\x00\x40':
             link.write(mrfid_frame(b'\x00\xC0', b'RFI ' + payload.split(b' ')[1] + b' result=OK'))

@@ -163,7 +163,15 @@ namespace Tests
 		[Fact]
 		public void NecMultiReader()
 		{
-			Run(READER_PRODUCT.MRFID, 47, "mrfid " + Tag1 + " " + Tag2, Tag1, Tag2);
+			using (Serial(47, "mrfid " + Tag1 + " " + Tag2))
+			using (ReaderRun run = new ReaderRun(READER_PRODUCT.MRFID, comPort: 47))
+			{
+				run.ExpectTags(Tag1, Tag2);
+				// Past an empty poll (no tag left), nothing more is found before Stop.
+				System.Threading.Thread.Sleep(3000);
+				run.Reader.Stop();
+				run.Next(TagEventArgs.EventType.DISCONNECTED);
+			}
 		}
 	
 		[Fact]
